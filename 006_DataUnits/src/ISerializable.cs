@@ -1,0 +1,9 @@
+namespace DataUnits
+{
+	public interface ISerializable
+	{
+		short Length { get; }
+		byte[] Bytes { get; }
+		void SetBytes(byte[] bytes, int src_offset, int dest_offset, int length);
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace SQLParser
+{
+    public class DataConverter
+    {
+        //byte数组类型转换成string，主要用于字符检查
+        public unsafe static string BytesToString(byte[] b)
+        {
+            if (b.Length == 0)
+            {
+                throw new ApplicationException("Token is empty.");
+            }
+            char[] data = new char[(int)b.Length];
+            fixed (byte* pB = &b[0])
+            {
+                fixed (char* pC = &data[0])
+                {
+                    byte* curB = pB;
+                    byte* endB = pB + b.Length;
+                    char* curC = (char*)pC;
+                    while (curB < endB && *curB != 0)
+                    {
+                        *curC = (char)*curB;
+                        curB++;
+                        curC++;
+                    }
+                }
+            }
+            return new String(data);
+        }
+    }
+}

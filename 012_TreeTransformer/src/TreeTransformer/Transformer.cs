@@ -1,0 +1,127 @@
+using System;
+using ParseTrees;
+using Schema;
+using DataUnits;
+using RowSetObjects;
+
+namespace TreeTransformer {
+
+	public class Transformer {
+		public static ParseTree Transform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			//get to beginning
+			p_tree.SetCurrentNodeToRoot();
+			p_tree.DescendRightBranch();
+			switch (((TreeNode)p_tree.CurrentNode).Type) {
+				case TreeNodeTypes.QUERY_INSERT:
+					return _insertTransform(p_tree, st, database);
+				case TreeNodeTypes.QUERY_SELECT:
+					return _selectTransform(p_tree, st, database);
+				case TreeNodeTypes.QUERY_UPDATE:
+					return _updateTransform(p_tree, st, database);
+				case TreeNodeTypes.QUERY_IMPORT:
+					return _insertTransform(p_tree, st, database);
+				case TreeNodeTypes.QUERY_CREATE:
+					return _createTransform(p_tree, st, database);
+			}
+			return new ParseTree();
+		}
+		private static ParseTree _insertTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			p_tree.DescendRightBranch();
+			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			ObjectNode object_node = st.GetObjectNode(database, object_name);
+			RowSet row_set=st.GetObjectNode(database,object_name).MakeRowSet();
+			
+			p_tree.DescendRightBranch();
+			if (((TreeNode)p_tree.CurrentNode).LeftChild==null) {	
+				//default values
+				System.Console.WriteLine("Default values...");
+			}
+			else {
+				row_set.InsertColumn(object_name,(DBChar)"INTERNAL_ID",(DBDataType)(DBInt)0);//internal_id must be zero, if it's not then it's not set...
+				while (((TreeNode)p_tree.CurrentNode).LeftChild!=null) {
+					ColumnNode column=st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).LeftChild.Value);
+					if (column!=null) {
+						DBDataType data_type=(DBDataType)((TreeNode)p_tree.CurrentNode).RightChild.Value;
+						if (data_type.Type==DBTypes.CHAR && (DBInt)(int)data_type.Length<column.Length) {
+							DBChar tmpLiteral=(DBChar)data_type;							
+							data_type=tmpLiteral+new DBChar(new byte[Convert.ToInt32((column.Length-(DBInt)(int)data_type.Length))]);
+						}
+						row_set.InsertColumn(object_name,(DBChar)((TreeNode)p_tree.CurrentNode).LeftChild.Value,data_type);
+						((TreeNode)p_tree.CurrentNode).LeftChild=((TreeNode)p_tree.CurrentNode).LeftChild.RightChild;
+						((TreeNode)p_tree.CurrentNode).RightChild=((TreeNode)p_tree.CurrentNode).RightChild.RightChild;
+					}
+					else {
+						throw new SchemaException("Column not found in schema.");
+					}
+				}
+			}
+			ParseTreeNode r_node=new ParseTreeNode(TreeNodeTypes.PLAN,350,row_set);
+			((TreeNode)p_tree.CurrentNode).RightChild=(TreeNode)r_node;
+			return p_tree;
+		}
+		private static ParseTree _selectTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode,TreeNodeTypes.ID);			
+			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			((TreeNode)p_tree.CurrentNode).Type=TreeNodeTypes.OBJECT_TYPE_TABLE;
+			
+			ObjectNode object_node = st.GetObjectNode(database, object_name);
+			if (object_node==null) {
+				throw new SchemaException("Object/table '"+object_name.ToString()+ "' not found in schema.");
+			}
+			p_tree.AscendToNodeType(TreeNodeTypes.COLUMN_LIST);
+			while (((TreeNode)p_tree.CurrentNode).Type==TreeNodeTypes.COLUMN_LIST) {
+				//check every column is valid in object
+				st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).Value);
+				p_tree.Ascend();
+			}
+			return p_tree;
+		}
+		private static ParseTree _updateTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			p_tree.SetCurrentToSubNodeType(((Tree)p_tree).Root,TreeNodeTypes.ID);
+			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			ObjectNode object_node = st.GetObjectNode(database, object_name);
+			if (object_node==null) {
+				throw new SchemaException("Object/table '"+object_name.ToString()+ "' not found in schema.");
+			}
+			//now check all value sizes are less than column sizes
+			p_tree.SetCurrentToSubNodeType(((Tree)p_tree).Root,TreeNodeTypes.QUERY_UPDATE_LIST);
+			do {
+				p_tree.DescendRightBranch();//GOTO ID
+				ColumnNode column=st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).Value);
+				if (((TreeNode)p_tree.CurrentNode).RightChild.Value is DBChar) {
+					DBChar tmpInstance=(DBChar)((TreeNode)p_tree.CurrentNode).RightChild.Value;
+					if ((DBInt)(int)(tmpInstance.Length)>column.Length) {
+						throw new SchemaException("Value "+tmpInstance.ToString()+" exceeds column length");
+					}
+					tmpInstance.SetLength(Convert.ToInt32(column.Length));//if smaller then set length accordingly which will set the unused space to '0' values
+				}
+				p_tree.DescendRightBranch();//GOTO VALUE
+			}
+			while (((TreeNode)p_tree.CurrentNode).RightChild!=null);
+			return p_tree;
+		}	
+		private static ParseTree _deleteTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			return p_tree;
+		}
+		private static ParseTree _createTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			p_tree.DescendRightBranch();//CREATE, object[database/table]
+			switch (((TreeNode)p_tree.CurrentNode).Type) {
+				case TreeNodeTypes.ID:
+					return _createTableTransform(p_tree, st, database);
+				case TreeNodeTypes.OBJECT_TYPE_DATABASE:
+					return _createDatabaseTransform(p_tree, st, database);
+			}
+			return p_tree;
+		}
+		private static ParseTree _createTableTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			if (!st.ObjectExists(database.Name,object_name)) {
+				return p_tree;
+			}
+			throw new SchemaException("Table name already exists in database.");
+		}
+		private static ParseTree _createDatabaseTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
+			return p_tree;
+		}
+	}
+}
