@@ -44,6 +44,11 @@ namespace DataUnits
 			{
 				return new DBChar(val);
 			}
+
+			public static implicit operator string(DBChar val)
+			{
+				return val.ToString();
+			}
 			
 			public void SetLength(int new_length)
 			{

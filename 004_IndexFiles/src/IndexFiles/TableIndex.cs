@@ -2,7 +2,7 @@ using System;
 using DataUnits;
 using StorageManager;
 
-namespace Index {
+namespace Indexes {
 
 	/**
 	 * B-Tree index class.

@@ -2,7 +2,7 @@ using System;
 using DataUnits;
 using StorageManager;
 
-namespace Index {
+namespace Indexes {
 	/**
 	 * B-Tree Node class.  Each instance of TableIndexNode
 	 * represents a node in the B-Tree.

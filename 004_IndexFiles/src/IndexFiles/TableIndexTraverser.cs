@@ -3,7 +3,7 @@ using DataUnits;
 using RowSetObjects;
 using StorageManager;
 
-namespace Index {
+namespace Indexes {
 	public class TableIndexTraverser {
 		private TableIndexNode m_Root;
 		private FileManager m_fm;

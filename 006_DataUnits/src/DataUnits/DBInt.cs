@@ -31,6 +31,10 @@ namespace DataUnits
 
         public static implicit operator DBInt (int val)
             { return new DBInt(val); }
+        public static explicit operator int (DBInt val)
+            { return val._BytesToInt32; }
+        public static DBInt operator++(DBInt val)
+            { return val + 1; }
 
         public override bool Equals(object o)
         {

@@ -41,6 +41,21 @@ namespace SQLParser
 		}
 
 		/// <summary>
+		/// True when the token is the keyword (symbols come upper-cased from the scanner).
+		/// </summary>
+		private bool _compareToken(ScannerToken token, byte[] keyword)
+		{
+			if (token.Type != ScannerTokens.SYMBOL || token.Bytes.Length != keyword.Length)
+				return false;
+
+			for (int i = 0; i < keyword.Length; i++)
+				if (token.Bytes[i] != keyword[i])
+					return false;
+
+			return true;
+		}
+
+		/// <summary>
 		/// Insert the specified data into the passed parse tree at its "current" insertion point.
 		/// </summary>
 		/// <param name="p_tree">The parse tree to use.</param>

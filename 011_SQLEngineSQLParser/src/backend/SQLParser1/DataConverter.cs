@@ -29,5 +29,16 @@ namespace SQLParser
             }
             return new String(data);
         }
+
+        //ASCII digits of an integer literal to int
+        public static int AsciiToInt(byte[] b)
+        {
+            int value = 0;
+            for (int i = 0; i < b.Length; i++)
+            {
+                value = value * 10 + (b[i] - '0');
+            }
+            return value;
+        }
     }
 }
