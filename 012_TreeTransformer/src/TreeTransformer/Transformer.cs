@@ -18,6 +18,8 @@ namespace TreeTransformer {
 					return _selectTransform(p_tree, st, database);
 				case TreeNodeTypes.QUERY_UPDATE:
 					return _updateTransform(p_tree, st, database);
+				case TreeNodeTypes.QUERY_DELETE:
+					return _deleteTransform(p_tree, st, database);
 				case TreeNodeTypes.QUERY_IMPORT:
 					return _insertTransform(p_tree, st, database);
 				case TreeNodeTypes.QUERY_CREATE:
@@ -33,10 +35,13 @@ namespace TreeTransformer {
 			
 			p_tree.DescendRightBranch();
 			if (((TreeNode)p_tree.CurrentNode).LeftChild==null) {	
-				//default values
-				System.Console.WriteLine("Default values...");
+				//default values: the table's columns in their order, each blank (0 for INT) when no values are given
+				((TreeNode)p_tree.CurrentNode).LeftChild=_defaultList(object_node.FirstChild,false);
+				if (((TreeNode)p_tree.CurrentNode).RightChild==null) {
+					((TreeNode)p_tree.CurrentNode).RightChild=_defaultList(object_node.FirstChild,true);
+				}
 			}
-			else {
+			{
 				row_set.InsertColumn(object_name,(DBChar)"INTERNAL_ID",(DBDataType)(DBInt)0);//internal_id must be zero, if it's not then it's not set...
 				while (((TreeNode)p_tree.CurrentNode).LeftChild!=null) {
 					ColumnNode column=st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).LeftChild.Value);
@@ -58,6 +63,14 @@ namespace TreeTransformer {
 			ParseTreeNode r_node=new ParseTreeNode(TreeNodeTypes.PLAN,350,row_set);
 			((TreeNode)p_tree.CurrentNode).RightChild=(TreeNode)r_node;
 			return p_tree;
+		}
+		private static TreeNode _defaultList(SchemaTreeNode column, bool blank_values) {
+			if (column==null) {
+				return null;
+			}
+			TreeNode node=blank_values ? new ParseTreeNode(TreeNodeTypes.STRING,370,new DBChar("")) : new ParseTreeNode(TreeNodeTypes.COLUMN_LIST,360,column.Name);
+			node.RightChild=_defaultList(column.NextNode,blank_values);
+			return node;
 		}
 		private static ParseTree _selectTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
 			p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode,TreeNodeTypes.ID);			

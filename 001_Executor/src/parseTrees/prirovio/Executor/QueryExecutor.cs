@@ -201,7 +201,19 @@ namespace Executor
 
 			private RowSet _createDatabase(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				return new RowSet();
+				DBChar dATABASE_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+				p_tree.DescendRightBranch();
+				DBChar fILE_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+				StorageManager.FileManager.CreateDataFile(database.FilePath, fILE_NAME);
+
+				SchemaTreeNode lAST_DATABASE = database;
+				for (; lAST_DATABASE.NextNode != null; lAST_DATABASE = lAST_DATABASE.NextNode);
+				st.InsertDatabaseNode(new DatabaseNode(lAST_DATABASE.ID + 1, dATABASE_NAME, database.FilePath, fILE_NAME));
+
+				RowSet dATABASE_CREATED_MESSAGE = new RowSet();
+				dATABASE_CREATED_MESSAGE.Message = (DBChar)"Successfully created database.";
+
+				return dATABASE_CREATED_MESSAGE;
 			}
 
 			private RowSet _createTable(ParseTree p_tree, SchemaTree st, DatabaseNode database)
