@@ -142,27 +142,39 @@ namespace DataUnits
 
 			public override bool OpNotEqual(DBDataType lhs, DBDataType rhs)
 			{
-				if (!((DBChar)lhs == (DBChar)rhs)) { return false; }
+				if ((DBChar)lhs == (DBChar)rhs) { return false; }
 				return true;
 			}
 
 			public override bool OpGreaterEqual(DBDataType lhs, DBDataType rhs)
 			{
-				return true;
+				return _compare((DBChar)lhs, (DBChar)rhs) >= 0;
 			}
 			
 			public override bool OpLessEqual(DBDataType lhs, DBDataType rhs)
 			{
-				return true;
+				return _compare((DBChar)lhs, (DBChar)rhs) <= 0;
 			}
 
 			public override bool OpGreater(DBDataType lhs, DBDataType rhs)
 			{
-				return true;
+				return _compare((DBChar)lhs, (DBChar)rhs) > 0;
 			}
 			public override bool OpLess(DBDataType lhs, DBDataType rhs)
 			{
-				return true;
+				return _compare((DBChar)lhs, (DBChar)rhs) < 0;
+			}
+
+			// Compares the bytes in order over the shorter length, as == does.
+			private static int _compare(DBChar lhs, DBChar rhs)
+			{
+				int min = lhs.Length;
+				if (lhs.Length > rhs.Length) { min = rhs.Length; }
+				for (int i = 0; i < min; i++)
+				{
+					if (lhs.Bytes[i] != rhs.Bytes[i]) { return lhs.Bytes[i] - rhs.Bytes[i]; }
+				}
+				return 0;
 			}
 
 					

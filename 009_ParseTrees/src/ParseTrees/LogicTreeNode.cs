@@ -76,6 +76,38 @@ namespace ParseTrees
 					op2 = (DBDataType)stack.Pop();
 					stack.Push(((op2.OpGreater(op2,op1)) ? true : false));
 					break;
+				case TreeNodeTypes.OP_PLUS:
+					op1 = (DBDataType)stack.Pop();
+					op2 = (DBDataType)stack.Pop();
+					stack.Push((DBInt)op2 + (DBInt)op1);
+					break;
+				case TreeNodeTypes.OP_MINUS:
+					op1 = (DBDataType)stack.Pop();
+					op2 = (DBDataType)stack.Pop();
+					stack.Push((DBInt)op2 - (DBInt)op1);
+					break;
+				case TreeNodeTypes.OP_MULTIPLY:
+					op1 = (DBDataType)stack.Pop();
+					op2 = (DBDataType)stack.Pop();
+					stack.Push((DBInt)op2 * (DBInt)op1);
+					break;
+				case TreeNodeTypes.OP_DIVIDE:
+					op1 = (DBDataType)stack.Pop();
+					op2 = (DBDataType)stack.Pop();
+					stack.Push((DBInt)op2 / (DBInt)op1);
+					break;
+				case TreeNodeTypes.OP_POSITIVE:
+					op1 = (DBDataType)stack.Pop();
+					stack.Push((DBInt)op1);
+					break;
+				case TreeNodeTypes.OP_NEGATIVE:
+					op1 = (DBDataType)stack.Pop();
+					stack.Push((DBInt)0 - (DBInt)op1);
+					break;
+				case TreeNodeTypes.EXPRESSION:
+					// a parenthesised sub-expression: its own logic tree leaves its value on the stack
+					((LogicTree)Value).Root.Evaluate(stack,rs);
+					break;
 				case TreeNodeTypes.TYPE_INTEGER:
 					stack.Push(Value);
 					break;
