@@ -12,7 +12,7 @@ namespace SQLParser
 		{
 			if (sql_stmt.Length == 0)
 			{
-				throw new Exception("Parse string length is 0");
+				throw new SQLParserException("Parse string length is 0", 0);
 			}
 
 			m_SQL = sql_stmt.Bytes;

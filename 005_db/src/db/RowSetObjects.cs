@@ -57,6 +57,7 @@ namespace RowSetObjects
                     m_row = -1;
                 }
                 else {
+                    m_row++;
                     return false;
                 }
             }
@@ -85,7 +86,7 @@ namespace RowSetObjects
         internal bool End {
             get {
                 if (m_row + 1 >= m_rs.ArraySize - 1) {
-                    if (m_arrays[0].Next != null && (object)m_arrays[0].Next[0] == null)
+                    if (m_row + 1 >= m_rs.ArraySize || (object)m_arrays[0][m_row + 1] == null)
                         return true;
                     
                     return false;

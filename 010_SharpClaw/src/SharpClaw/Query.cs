@@ -289,6 +289,11 @@ namespace SharpClaw
 				QueryResults.Text = "";
 				QueryResults.Text += se.Message;
 			}
+			catch (RowSetException rse)
+			{			
+				QueryResults.Text = "";
+				QueryResults.Text += rse.Message;
+			}
 		}
 
 		private void QuitApp()
