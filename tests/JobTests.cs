@@ -1,8 +1,6 @@
-using System.IO;
 using Xunit;
 using SharpClaw;
 using SQLParser;
-using Schema;
 
 namespace SharpClaw.Tests
 {
