@@ -205,8 +205,9 @@ namespace Indexes {
 				TableIndexNode split_child = AllocateNode();
 				root_node.Address = split_child.Address;
 
-				p_root = o_root;
-				o_root.Address = ROOT; //GMBTW
+				if (tree_root == ROOT)
+					p_root = o_root;
+				o_root.Address = tree_root; //GMBTW
 
 				o_root.Leaf = false;
 				o_root.NumKeys = 0;
@@ -215,7 +216,7 @@ namespace Indexes {
 				_insertNonFull(o_root, k, row_address);
 			}
 			else
-				_insertNonFull(p_root, k, row_address);
+				_insertNonFull(tree_root == ROOT ? p_root : root_node, k, row_address);
 		}
 
 		private void _insertNonFull(TableIndexNode x, int k, DBAddress row_address) {
@@ -487,8 +488,8 @@ namespace Indexes {
 							}
 
 							// Write changes back to disk
-							child_left.SaveNodeToDisk(p_fm);
 							x.SaveNodeToDisk(p_fm);
+							child_left.SaveNodeToDisk(p_fm);
 
 							// Delete k from merged child
 							_delete(child_left, k);
@@ -693,6 +694,7 @@ namespace Indexes {
 								if (x == p_root) {
 									p_root = child;
 									child.Address = ROOT;
+									child.SaveNodeToDisk(p_fm);
 								} else
 									throw new Exception("B-Tree bug.");
 							}

@@ -261,8 +261,7 @@ namespace Indexes {
 		 */
 		public DBBinaryObject Serialized {
 			get {
-				if (p_bytes == null)
-					_serializeNode();
+				_serializeNode();
 
 				return p_bytes;
 			}
