@@ -30,6 +30,14 @@ namespace SharpClaw.Tests
 
 			Assert.Equal(count, rows);
 			Assert.True(rs.End);
+
+			rs.MoveLast();
+			if (count > 0)
+			{
+				Assert.Equal((count - 1).ToString(), rs["ID"].ToString());
+				rs.MoveNext();
+			}
+			Assert.True(rs.End);
 		}
 	}
 }

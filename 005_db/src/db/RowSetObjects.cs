@@ -45,7 +45,7 @@ namespace RowSetObjects
                 i++;
             }
             m_cd = m_rs.GetFirstColumnObject;
-            m_row = m_cd.InsertPosition;
+            m_row = System.Math.Max(m_cd.InsertPosition - 2, -1);
         }
 
         public bool MoveNext() {
