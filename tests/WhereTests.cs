@@ -21,6 +21,7 @@ namespace SharpClaw.Tests
 				Assert.Equal(new[] { "gamma" }, db.Rows("SELECT name FROM TestTable WHERE (id = 1 OR id = 3) AND name = 'gamma'"));
 				Assert.Equal(new[] { "alpha", "gamma" }, db.Rows("SELECT name FROM TestTable WHERE id = 1 OR id = 3 AND name = 'gamma'"));
 				Assert.Equal(new[] { "gamma" }, db.Rows("SELECT name FROM TestTable WHERE (id + 1) * 2 = 8"));
+				Assert.Equal(new[] { "alpha", "gamma" }, db.Rows("SELECT name FROM TestTable WHERE (id = 2) NOT"));
 			}
 		}
 
@@ -36,6 +37,7 @@ namespace SharpClaw.Tests
 				Assert.Equal(new[] { "alpha", "beta" }, db.Rows("SELECT name FROM TestTable WHERE name < 'c'"));
 				Assert.Equal(new[] { "gamma" }, db.Rows("SELECT name FROM TestTable WHERE name >= 'gamma'"));
 				Assert.Equal(new[] { "alpha", "beta" }, db.Rows("SELECT name FROM TestTable WHERE name <= 'beta'"));
+				Assert.Equal(new[] { "alpha", "beta", "gamma" }, db.Rows("SELECT name FROM TestTable WHERE name <> '" + new string('x', 33000) + "'"));
 			}
 		}
 
@@ -56,6 +58,8 @@ namespace SharpClaw.Tests
 			Assert.True(padded.OpGreaterEqual(padded, beta));
 			Assert.True(padded.OpLessEqual(padded, beta));
 			Assert.False(padded.OpLess(padded, beta));
+			Assert.False(padded != beta);
+			Assert.True(padded != betb);
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace DataUnits
 			get { return DBTypes.ADDRESS; } 
 		}
 
-		public override short Length
+		public override int Length
 		{
 			get { return m_Length; }
 		}

@@ -195,9 +195,9 @@ namespace DataUnits
 				if (lhs.Length > rhs.Length) { min = rhs.Length; }
 				for (int i = 0; i < min; i++)
 				{	
-					if (lhs.Bytes[i] != rhs.Bytes[i]) { return false; }
+					if (lhs.Bytes[i] != rhs.Bytes[i]) { return true; }
 				}
-				return true;
+				return false;
 			}
 			
 			public static DBChar operator+(DBChar lhs, DBChar rhs)

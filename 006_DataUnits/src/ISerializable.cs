@@ -2,7 +2,7 @@ namespace DataUnits
 {
 	public interface ISerializable
 	{
-		short Length { get; }
+		int Length { get; }
 		byte[] Bytes { get; }
 		void SetBytes(byte[] bytes, int src_offset, int dest_offset, int length);
 	}

@@ -59,7 +59,8 @@ namespace DataUnits
                 throw new Exception("Attempted update where new row larger than existing row.");
 
             System.Array.Copy(bob.Bytes, 0, m_Bytes, old_address + BOB_HEADER_LENGTH, bob.Length);
-            m_InternalIndex.UpdateIndexLength(address.BobID, old_length);
+            System.Array.Copy(BitConverter.GetBytes(bob.Length), 0, m_Bytes, old_address + 2, 2);
+            m_InternalIndex.UpdateIndexLength(address.BobID, Convert.ToInt16(bob.Length));
         }
 
         /**
@@ -150,7 +151,7 @@ namespace DataUnits
 
             System.Array.Copy(BitConverter.GetBytes(bob_address), 0, m_Bytes, index_address, 2);
 
-            m_InternalIndex.AddIndex(bob_address, bob_id, bob.Length);
+            m_InternalIndex.AddIndex(bob_address, bob_id, Convert.ToInt16(bob.Length));
 
             DBAddress address = new DBAddress();
             address.BlockID = Convert.ToInt16(m_BlockID);
@@ -191,7 +192,7 @@ namespace DataUnits
 
             m_NumBobs = 0;
             m_FreeSpace = Convert.ToInt16(BlockSize - BlockHeaderLength - (BOB_HEADER_LENGTH + sizeof(Int16)));
-            m_InternalIndex = new InternalIndex(m_NumBobs + 600);
+            m_InternalIndex = new InternalIndex(BlockSize / (BOB_HEADER_LENGTH + sizeof(Int16)));
 
             _updateBlockID(m_BlockID);
             _updateNumBobs(m_NumBobs);
@@ -231,7 +232,7 @@ namespace DataUnits
 
         private void _readBlockIndex()
         {
-            m_InternalIndex = new InternalIndex(m_NumBobs + 600);
+            m_InternalIndex = new InternalIndex(BlockSize / (BOB_HEADER_LENGTH + sizeof(Int16)));
 
             // Start reading index from the top of the block down, in order of
             // increasing address.

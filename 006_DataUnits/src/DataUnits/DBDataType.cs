@@ -12,8 +12,8 @@ namespace DataUnits
             {
                 get;
             }
-        public virtual short           Length
-            { get { return Convert.ToInt16(m_value.Length); } }
+        public virtual int             Length
+            { get { return m_value.Length; } }
         public virtual byte[]          Bytes
             { get { return m_value; } }
 

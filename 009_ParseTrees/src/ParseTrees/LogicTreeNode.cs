@@ -46,6 +46,10 @@ namespace ParseTrees
 					b2 = (bool)stack.Pop();
 					stack.Push((b1 || b2) ? true : false);
 					break;
+				case TreeNodeTypes.OP_NOT:
+					b1 = (bool)stack.Pop();
+					stack.Push(!b1);
+					break;
 				case TreeNodeTypes.OP_EQUAL:
 					op1 = (DBDataType)stack.Pop();
 					op2 = (DBDataType)stack.Pop();

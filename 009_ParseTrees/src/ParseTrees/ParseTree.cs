@@ -226,9 +226,9 @@ namespace ParseTrees
 			CurrentNode = (ParseTreeNode)FindSubTreeNodeType(root, node_type);
 			if(CurrentNode != null) 
 			{
-				return false;
+				return true;
 			}
-			return true;
+			return false;
 		}
 		public bool SetCurrentNodeToRoot() 
 		{
