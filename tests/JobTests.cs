@@ -36,6 +36,7 @@ namespace SharpClaw.Tests
 				db.CreateTestTable();
 				Assert.Equal(new[] { "beta", "gamma" }, db.Rows("SELECT name FROM TestTable WHERE id > 1"));
 				Assert.Equal(new[] { "gamma 3" }, db.Rows("select name, id from TestTable where name = 'gamma'"));
+				Assert.Equal(new[] { "beta", "gamma" }, db.Rows("SELECT name\tFROM TestTable\tWHERE id > 1"));
 			}
 		}
 

@@ -64,6 +64,8 @@ namespace SharpClaw.Tests
 		[InlineData("UPDATE DB_OBJECTS NAME = 'x'", "Expected SET")]
 		[InlineData("CREATE TABLE t (id text null)", "Expected data type.")]
 		[InlineData("CREATE TABLE t (id int)", "Expected NULL or NOT NULL")]
+		[InlineData("DELETE FROM DB_OBJECTS ID = 1", "WHERE clause expected.")]
+		[InlineData("'' x", "Command '' does not exist.")]
 		public void ParseErrorsAreSQLParserExceptions(string query, string message)
 		{
 			DBRunner runner = new DBRunner(CoreObjects.BuildBootstrapSchema(StartUp.FilePath, StartUp.FileName));

@@ -50,7 +50,7 @@ namespace SQLParser
 			}
 
 			// check for whitespace, this ignores whitespace
-			if (m_SQL[pos] == ' ' || m_SQL[pos] == '\r' || m_SQL[pos] == '\n')
+			if (m_SQL[pos] == ' ' || m_SQL[pos] == '\t' || m_SQL[pos] == '\r' || m_SQL[pos] == '\n')
 			{
 				// index over whitespace (assuming there is only 1 space)
 				pos++;

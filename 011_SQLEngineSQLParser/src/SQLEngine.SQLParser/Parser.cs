@@ -869,7 +869,8 @@ namespace SQLParser
 
 		private ParseTree _deleteWhere(TokenQueueWrapper tokens, ParseTree p_tree)
 		{
-			tokens.GetToken(); // clear off the WHERE token.
+			if (!_compareToken(tokens.GetToken(), KEYWORD_WHERE)) // clear off the WHERE token.
+				throw new SQLParserException("WHERE clause expected.", 0);
 			InsertInParseTree(p_tree, TreeNodeTypes.SELECT_WHERE, 180, _selectExpressionList(tokens));
 			return p_tree;
 		}

@@ -11,7 +11,7 @@ namespace SQLParser
 		{
 			if (b.Length == 0)
 			{
-				throw new System.ApplicationException("Token is empty.");
+				return "";
 			}
 
 			char[] ch = new char [b.Length];

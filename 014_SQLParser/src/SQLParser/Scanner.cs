@@ -88,7 +88,7 @@ namespace SQLParser
 			}
 
 			// Check for whitespace
-			if (m_SQL[pos] == (byte)' ' || m_SQL[pos] == (byte)'\r' || m_SQL[pos] == (byte)'\n')
+			if (m_SQL[pos] == (byte)' ' || m_SQL[pos] == (byte)'\t' || m_SQL[pos] == (byte)'\r' || m_SQL[pos] == (byte)'\n')
 			{
 				pos++;
 				return ((_addNextTokenToQueue(token_queue, pos)) + 1);

@@ -9,7 +9,7 @@ namespace SQLParser
         {
             if (b.Length == 0)
             {
-                throw new ApplicationException("Token is empty.");
+                return "";
             }
             char[] data = new char[(int)b.Length];
             fixed (byte* pB = &b[0])

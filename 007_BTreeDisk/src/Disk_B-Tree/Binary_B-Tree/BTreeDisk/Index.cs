@@ -71,7 +71,7 @@ namespace FileIndex
 			set {m_running = value;}
 		}
 
-		private Queue m_ChangeQueue;
+		private Queue m_ChangeQueue = Queue.Synchronized(new Queue());
 		private Queue m_queue;
 		public void AddToChangeQueue(Block block)
 		{
