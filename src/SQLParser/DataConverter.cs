@@ -4,7 +4,7 @@ namespace SQLParser
 {
     public class DataConverter
     {
-        //byte数组类型转换成string，主要用于字符检查
+        //byte array to string, mainly for checking characters
         public unsafe static string BytesToString(byte[] b)
         {
             if (b.Length == 0)

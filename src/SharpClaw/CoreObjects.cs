@@ -40,75 +40,75 @@ namespace SharpClaw
 			_executeAdHocInsert("INSERT INTO DB_OBJECTS(ID, NAME) VALUES(2, 'DB_COLUMNS')", st);
 			_executeAdHocInsert("INSERT INTO DB_OBJECTS(ID, NAME) VALUES(3, 'DB_TYPES')", st);
 
-			DBChar tmp;
-			tmp = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(0, 0, 0, 'IDX_OBJECTS', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_OBJECTS").IndexRoot.ToDBChar() + "')" ;
-			_executeAdHocInsert(tmp, st);
+			DBChar sql_stmt;
+			sql_stmt = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(0, 0, 0, 'IDX_OBJECTS', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_OBJECTS").IndexRoot.ToDBChar() + "')" ;
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(1, 1, 0, 'IDX_INDEXES', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_INDEXES").IndexRoot.ToDBChar() + "')" ;
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(1, 1, 0, 'IDX_INDEXES', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_INDEXES").IndexRoot.ToDBChar() + "')" ;
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(2, 2, 0, 'IDX_COLUMNS', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_COLUMNS").IndexRoot.ToDBChar() + "')" ;
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(2, 2, 0, 'IDX_COLUMNS', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_COLUMNS").IndexRoot.ToDBChar() + "')" ;
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(3, 3, 0, 'IDX_TYPES', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_TYPES").IndexRoot.ToDBChar() + "')" ;
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(3, 3, 0, 'IDX_TYPES', '" + st.GetObjectNode(st.GetDatabaseNode("DB_MAIN"),"DB_TYPES").IndexRoot.ToDBChar() + "')" ;
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 0, 'ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 0, 'ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 0, 'NAME', " + DBTypes.CHAR + ", 32)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 0, 'NAME', " + DBTypes.CHAR + ", 32)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 1, 'ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 1, 'ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 1, 'OBJ_ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 1, 'OBJ_ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(2, 1, 'COL_ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(2, 1, 'COL_ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(3, 1, 'NAME', " + DBTypes.CHAR + ", 32)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(3, 1, 'NAME', " + DBTypes.CHAR + ", 32)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(4, 1, 'ROOT', " + DBTypes.ADDRESS + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(4, 1, 'ROOT', " + DBTypes.ADDRESS + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 2, 'ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 2, 'ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 2, 'OBJ_ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 2, 'OBJ_ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(2, 2, 'NAME', " + DBTypes.CHAR + ", 32)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(2, 2, 'NAME', " + DBTypes.CHAR + ", 32)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(3, 2, 'TYPE', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(3, 2, 'TYPE', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(4, 2, 'LENGTH', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(4, 2, 'LENGTH', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 3, 'ID', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(0, 3, 'ID', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 3, 'NAME', " + DBTypes.CHAR + ", 32)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(1, 3, 'NAME', " + DBTypes.CHAR + ", 32)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(2, 3, 'LENGTH', " + DBTypes.INTEGER + ", 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(2, 3, 'LENGTH', " + DBTypes.INTEGER + ", 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.SHORT + ", 'SHORT', 2)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.SHORT + ", 'SHORT', 2)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.INTEGER + ", 'INT', 4)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.INTEGER + ", 'INT', 4)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.LONG + ", 'LONG', 8)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.LONG + ", 'LONG', 8)";
+			_executeAdHocInsert(sql_stmt, st);
 
-			tmp = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.CHAR + ", 'CHAR', 32)";
-			_executeAdHocInsert(tmp, st);
+			sql_stmt = "INSERT INTO DB_TYPES(ID, NAME, LENGTH) VALUES(" + DBTypes.CHAR + ", 'CHAR', 32)";
+			_executeAdHocInsert(sql_stmt, st);
 
 			return st;
 		}
@@ -135,33 +135,33 @@ namespace SharpClaw
 			DatabaseNode dbnDBMain = new DatabaseNode(0, "DB_MAIN", file_path, file_name);
 			st.InsertDatabaseNode(dbnDBMain);
 
-			ObjectNode onTab1 = new ObjectNode(0, "DB_OBJECTS", dbnDBMain);
-			st.InsertObjectNode(0, onTab1);
-			ObjectNode onTab2 = new ObjectNode(1, "DB_INDEXES", dbnDBMain);
-			st.InsertObjectNode(0, onTab2);
-			ObjectNode onTab3 = new ObjectNode(2, "DB_COLUMNS", dbnDBMain);
-			st.InsertObjectNode(0, onTab3);
-			ObjectNode onTab4 = new ObjectNode(3, "DB_TYPES", dbnDBMain);
-			st.InsertObjectNode(0, onTab4);
+			ObjectNode onObjects = new ObjectNode(0, "DB_OBJECTS", dbnDBMain);
+			st.InsertObjectNode(0, onObjects);
+			ObjectNode onIndexes = new ObjectNode(1, "DB_INDEXES", dbnDBMain);
+			st.InsertObjectNode(0, onIndexes);
+			ObjectNode onColumns = new ObjectNode(2, "DB_COLUMNS", dbnDBMain);
+			st.InsertObjectNode(0, onColumns);
+			ObjectNode onTypes = new ObjectNode(3, "DB_TYPES", dbnDBMain);
+			st.InsertObjectNode(0, onTypes);
 
-			st.InsertColumnNode(0, 0, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onTab1));
-			st.InsertColumnNode(0, 0, new ColumnNode(1, "NAME", DBTypes.CHAR, 32, onTab1));
+			st.InsertColumnNode(0, 0, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onObjects));
+			st.InsertColumnNode(0, 0, new ColumnNode(1, "NAME", DBTypes.CHAR, 32, onObjects));
 
-			st.InsertColumnNode(0, 1, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onTab2));
-			st.InsertColumnNode(0, 1, new ColumnNode(1, "OBJ_ID", DBTypes.INTEGER, 4, onTab2));
-			st.InsertColumnNode(0, 1, new ColumnNode(2, "COL_ID", DBTypes.INTEGER, 4, onTab2));
-			st.InsertColumnNode(0, 1, new ColumnNode(3, "NAME", DBTypes.CHAR, 32, onTab2));
-			st.InsertColumnNode(0, 1, new ColumnNode(4, "ROOT", DBTypes.ADDRESS, 4, onTab2));
+			st.InsertColumnNode(0, 1, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onIndexes));
+			st.InsertColumnNode(0, 1, new ColumnNode(1, "OBJ_ID", DBTypes.INTEGER, 4, onIndexes));
+			st.InsertColumnNode(0, 1, new ColumnNode(2, "COL_ID", DBTypes.INTEGER, 4, onIndexes));
+			st.InsertColumnNode(0, 1, new ColumnNode(3, "NAME", DBTypes.CHAR, 32, onIndexes));
+			st.InsertColumnNode(0, 1, new ColumnNode(4, "ROOT", DBTypes.ADDRESS, 4, onIndexes));
 
-			st.InsertColumnNode(0, 2, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onTab3));
-			st.InsertColumnNode(0, 2, new ColumnNode(1, "OBJ_ID", DBTypes.INTEGER, 4, onTab3));
-			st.InsertColumnNode(0, 2, new ColumnNode(2, "NAME", DBTypes.CHAR, 32, onTab3));
-			st.InsertColumnNode(0, 2, new ColumnNode(3, "TYPE", DBTypes.INTEGER, 4, onTab3));
-			st.InsertColumnNode(0, 2, new ColumnNode(4, "LENGTH", DBTypes.INTEGER, 4, onTab3));
+			st.InsertColumnNode(0, 2, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onColumns));
+			st.InsertColumnNode(0, 2, new ColumnNode(1, "OBJ_ID", DBTypes.INTEGER, 4, onColumns));
+			st.InsertColumnNode(0, 2, new ColumnNode(2, "NAME", DBTypes.CHAR, 32, onColumns));
+			st.InsertColumnNode(0, 2, new ColumnNode(3, "TYPE", DBTypes.INTEGER, 4, onColumns));
+			st.InsertColumnNode(0, 2, new ColumnNode(4, "LENGTH", DBTypes.INTEGER, 4, onColumns));
 
-			st.InsertColumnNode(0, 3, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onTab4));
-			st.InsertColumnNode(0, 3, new ColumnNode(1, "NAME", DBTypes.CHAR, 32, onTab4));
-			st.InsertColumnNode(0, 3, new ColumnNode(2, "LENGTH", DBTypes.INTEGER, 4, onTab4));
+			st.InsertColumnNode(0, 3, new ColumnNode(0, "ID", DBTypes.INTEGER, 4, onTypes));
+			st.InsertColumnNode(0, 3, new ColumnNode(1, "NAME", DBTypes.CHAR, 32, onTypes));
+			st.InsertColumnNode(0, 3, new ColumnNode(2, "LENGTH", DBTypes.INTEGER, 4, onTypes));
 
 			return st;
 		}

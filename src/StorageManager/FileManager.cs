@@ -127,20 +127,20 @@ namespace StorageManager
         {
 
             // try to find block in cache
-            DataUnits.Block m_Block = m_Cache.FindBlock(block_id);
+            DataUnits.Block block = m_Cache.FindBlock(block_id);
 
 
             // if we were not able to find it in cache, read from disk and insert into cache
-            if (m_Block == null)
+            if (block == null)
             {
-                m_Block = m_Index.LoadBlock(block_id);
-                if (m_Block != null)
+                block = m_Index.LoadBlock(block_id);
+                if (block != null)
                 {
-                    m_Cache.Insert(block_id, m_Block);
+                    m_Cache.Insert(block_id, block);
                 }
             }
             
-                return m_Block;
+                return block;
 
             
         }
