@@ -9,13 +9,13 @@ using TreeTransformer;
 
 namespace Executor
 {
-			public class QueryExecutor
+		public class QueryExecutor
 		{
 			public RowSet Execute(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
 				p_tree.SetCurrentNodeToRoot();
 				p_tree.DescendRightBranch();
-				switch (((TreeNode)p_tree.CurrentNode).Type)
+				switch (p_tree.CurrentNode.Type)
 				{
 				case TreeNodeTypes.INSERT:
 					return _insert(p_tree, st, database);
@@ -34,54 +34,54 @@ namespace Executor
 
 			private RowSet _insert(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode, TreeNodeTypes.OBJECT_NAME);
-				DBChar oBJECT_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-				p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode, TreeNodeTypes.ROW_SET);
-				RowSet rowSet = (RowSet)((TreeNode)p_tree.CurrentNode).Value;
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.OBJECT_NAME);
+				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.ROW_SET);
+				RowSet rowSet = (RowSet)p_tree.CurrentNode.Value;
 				rowSet.CreateCursor();
 
 				while (!rowSet.End)
 				{
-					st.GetObjectNode(database, oBJECT_NAME).InsertRow((DBInt)0, rowSet.GetRowBytes());
+					st.GetObjectNode(database, objectName).InsertRow(0, rowSet.GetRowBytes());
 					rowSet.MoveNext();
 				}
 
-				rowSet.Message = (DBChar)"Insert successful.";
+				rowSet.Message = "Insert successful.";
 
 				return rowSet;
 			}
 
 			private RowSet _select(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode, TreeNodeTypes.SELECT_OBJECT);
-				DBChar oBJECT_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-				RowSet rowSet = st.GetObjectNode(database, oBJECT_NAME).FullScan();
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.SELECT_OBJECT);
+				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
+				RowSet rowSet = st.GetObjectNode(database, objectName).FullScan();
 				p_tree.AscendToNodeType(TreeNodeTypes.SELECT);
 
-				if (((TreeNode)p_tree.CurrentNode).SubTreeNodeTypeExists(TreeNodeTypes.WHERE_CLAUSE))
+				if (p_tree.CurrentNode.SubTreeNodeTypeExists(TreeNodeTypes.WHERE_CLAUSE))
 				{
 					p_tree.SetCurrentToSubNodeType(p_tree.Root.RightChild, TreeNodeTypes.WHERE_CLAUSE);
 
 					if (p_tree.CurrentNode != null)
 					{
-						LogicTree lTree = (LogicTree)((TreeNode)p_tree.CurrentNode).Value;
+						LogicTree lTree = (LogicTree)p_tree.CurrentNode.Value;
 						rowSet = lTree.EvaluateRowSet(rowSet);
 					}
 				}
 
-				if (((TreeNode)p_tree.CurrentNode).Type != TreeNodeTypes.SELECT)
+				if (p_tree.CurrentNode.Type != TreeNodeTypes.SELECT)
 				{
 					p_tree.AscendToNodeType(TreeNodeTypes.SELECT);
 				}
 
-				if (((TreeNode)p_tree.CurrentNode).RightChild.Type == TreeNodeTypes.COLUMN_NAME)
+				if (p_tree.CurrentNode.RightChild.Type == TreeNodeTypes.COLUMN_NAME)
 				{
 					p_tree.DescendRightBranch();
 					RowSet newRowSet = new RowSet();
 
-					while (((TreeNode)p_tree.CurrentNode).Type == TreeNodeTypes.COLUMN_NAME)
+					while (p_tree.CurrentNode.Type == TreeNodeTypes.COLUMN_NAME)
 					{
-						rowSet.CopyColumnToRowSet(oBJECT_NAME, (DBChar)((TreeNode)p_tree.CurrentNode).Value, newRowSet);
+						rowSet.CopyColumnToRowSet(objectName, (DBChar)p_tree.CurrentNode.Value, newRowSet);
 						p_tree.DescendRightBranch();
 					}
 
@@ -92,7 +92,7 @@ namespace Executor
 					rowSet.DeleteFirstColumn();
 				}
 
-				rowSet.Message = (DBChar)"Command successful.";
+				rowSet.Message = "Command successful.";
 
 				return rowSet;
 			}
@@ -101,7 +101,7 @@ namespace Executor
 			{
 				RowSet rowSet = _genericSelect(p_tree, st, database);
 				p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.OBJECT_NAME);
-				DBChar oBJECT_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
 
 				rowSet.CreateCursor();
 
@@ -112,11 +112,11 @@ namespace Executor
 					do
 					{
 						p_tree.DescendRightBranch();
-						rowSet[(DBChar)((TreeNode)p_tree.CurrentNode).Value] = 
-							(DBDataType)((TreeNode)p_tree.CurrentNode).RightChild.Value;
+						rowSet[(DBChar)p_tree.CurrentNode.Value] = 
+							(DBDataType)p_tree.CurrentNode.RightChild.Value;
 						p_tree.DescendRightBranch();
 					}
-					while (((TreeNode)p_tree.CurrentNode).RightChild != null);
+					while (p_tree.CurrentNode.RightChild != null);
 
 					rowSet.MoveNext();
 				}
@@ -125,12 +125,12 @@ namespace Executor
 
 				while (!rowSet.End)
 				{
-					st.GetObjectNode(database, oBJECT_NAME)
-						.UpdateRow((DBInt)rowSet[(DBChar)"INTERNAL_ID"], rowSet.GetRowBytes());
+					st.GetObjectNode(database, objectName)
+						.UpdateRow((DBInt)rowSet["INTERNAL_ID"], rowSet.GetRowBytes());
 					rowSet.MoveNext();
 				}
 
-				rowSet.Message = (DBChar)"Update successful.";
+				rowSet.Message = "Update successful.";
 
 				return rowSet;
 			}
@@ -139,34 +139,34 @@ namespace Executor
 			{
 				RowSet rowSet = _genericSelect(p_tree, st, database);
 				p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.OBJECT_NAME);
-				ObjectNode objectNode = st.GetObjectNode(database, (DBChar)((TreeNode)p_tree.CurrentNode).Value);
+				ObjectNode objectNode = st.GetObjectNode(database, (DBChar)p_tree.CurrentNode.Value);
 				rowSet.CreateCursor();
 
 				while(!rowSet.End)
 				{
-					objectNode.DeleteRow((DBInt)rowSet[(DBChar)"INTERNAL_ID"]);
+					objectNode.DeleteRow((DBInt)rowSet["INTERNAL_ID"]);
 					rowSet.MoveNext();
 				}
 
-				rowSet.Message = (DBChar)"Delete successful.";
+				rowSet.Message = "Delete successful.";
 
 				return rowSet;
 			}
 
 			private RowSet _genericSelect(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode, TreeNodeTypes.OBJECT_NAME);
-				DBChar oBJECT_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-				RowSet rowSet = st.GetObjectNode(database, oBJECT_NAME).FullScan();
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.OBJECT_NAME);
+				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
+				RowSet rowSet = st.GetObjectNode(database, objectName).FullScan();
 				p_tree.AscendToNodeType(TreeNodeTypes.STATEMENT);
 
-				if (((TreeNode)p_tree.CurrentNode).SubTreeNodeTypeExists(TreeNodeTypes.WHERE_CLAUSE))
+				if (p_tree.CurrentNode.SubTreeNodeTypeExists(TreeNodeTypes.WHERE_CLAUSE))
 				{
 					p_tree.SetCurrentToSubNodeType(p_tree.Root.RightChild, TreeNodeTypes.WHERE_CLAUSE);
 
 					if (p_tree.CurrentNode != null)
 					{
-						LogicTree lTree = (LogicTree)((TreeNode)p_tree.CurrentNode).Value;
+						LogicTree lTree = (LogicTree)p_tree.CurrentNode.Value;
 						rowSet = lTree.EvaluateRowSet(rowSet);
 					}
 				}
@@ -176,9 +176,9 @@ namespace Executor
 
 			private RowSet _executePrivateQuery(string sql_stmt, SchemaTree st, DatabaseNode database)
 			{
-				Scanner sSE_LEXER = new Scanner(sql_stmt);
-				Parser sSE_PARSER = new Parser();
-				ParseTree parseTree = sSE_PARSER.Parse(sSE_LEXER.Scan());
+				Scanner scanner = new Scanner(sql_stmt);
+				Parser parser = new Parser();
+				ParseTree parseTree = parser.Parse(scanner.Scan());
 				parseTree = Transformer.Transform(parseTree, st, database);
 
 				return Execute(parseTree, st, database);
@@ -188,7 +188,7 @@ namespace Executor
 			{
 				p_tree.DescendRightBranch();
 
-				switch (((TreeNode)p_tree.CurrentNode).Type)
+				switch (p_tree.CurrentNode.Type)
 				{
 				case TreeNodeTypes.OBJECT_NAME:
 					return _createTable(p_tree, st, database);
@@ -201,75 +201,75 @@ namespace Executor
 
 			private RowSet _createDatabase(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				DBChar dATABASE_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+				DBChar databaseName = (DBChar)p_tree.CurrentNode.Value;
 				p_tree.DescendRightBranch();
-				DBChar fILE_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-				StorageManager.FileManager.CreateDataFile(database.FilePath, fILE_NAME);
+				DBChar fileName = (DBChar)p_tree.CurrentNode.Value;
+				StorageManager.FileManager.CreateDataFile(database.FilePath, fileName);
 
-				SchemaTreeNode lAST_DATABASE = database;
-				for (; lAST_DATABASE.NextNode != null; lAST_DATABASE = lAST_DATABASE.NextNode);
-				st.InsertDatabaseNode(new DatabaseNode(lAST_DATABASE.ID + 1, dATABASE_NAME, database.FilePath, fILE_NAME));
+				SchemaTreeNode lastDatabase = database;
+				for (; lastDatabase.NextNode != null; lastDatabase = lastDatabase.NextNode);
+				st.InsertDatabaseNode(new DatabaseNode(lastDatabase.ID + 1, databaseName, database.FilePath, fileName));
 
-				RowSet dATABASE_CREATED_MESSAGE = new RowSet();
-				dATABASE_CREATED_MESSAGE.Message = (DBChar)"Successfully created database.";
+				RowSet databaseCreatedMessage = new RowSet();
+				databaseCreatedMessage.Message = "Successfully created database.";
 
-				return dATABASE_CREATED_MESSAGE;
+				return databaseCreatedMessage;
 			}
 
 			private RowSet _createTable(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				DBInt oBJECT_ID = st.CreateUniqueID(database);
-				DBChar oBJECT_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-				ObjectNode objectNode = new ObjectNode(oBJECT_ID, oBJECT_NAME, database);
+				DBInt objectID = st.CreateUniqueID(database);
+				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
+				ObjectNode objectNode = new ObjectNode(objectID, objectName, database);
 				st.InsertObjectNode(database.Name, objectNode);
 				objectNode.CreateNewIndex();
-				string sql_stmt = "INSERT INTO DB_OBJECTS(ID, NAME) VALUES(" + oBJECT_ID + ", '" + objectNode.Name + "')";
+				string sql_stmt = "INSERT INTO DB_OBJECTS(ID, NAME) VALUES(" + objectID + ", '" + objectNode.Name + "')";
 				_executePrivateQuery(sql_stmt, st, database);
-				DBInt indexID = st.CreateUniqueID(st.GetObjectNode(database, (DBChar)"DB_INDEXES"));
+				DBInt indexID = st.CreateUniqueID(st.GetObjectNode(database, "DB_INDEXES"));
 				sql_stmt = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(" + indexID + ", " +
 					objectNode.ID + ", 0, '" + objectNode.Name +	"', '" + objectNode.IndexRoot.ToDBChar() + "')";
 				_executePrivateQuery(sql_stmt, st, database);
 
-				while (((TreeNode)p_tree.CurrentNode).RightChild != null)
+				while (p_tree.CurrentNode.RightChild != null)
 				{	
 					p_tree.DescendRightBranch();
-					DBChar cOLUMN_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+					DBChar columnName = (DBChar)p_tree.CurrentNode.Value;
 					p_tree.DescendRightBranch();
-					DBChar tYPE_NAME = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-					RowSet rowSet = _executePrivateQuery("SELECT ID, LENGTH FROM DB_TYPES WHERE NAME='" + tYPE_NAME + "'", st, database);
+					DBChar typeName = (DBChar)p_tree.CurrentNode.Value;
+					RowSet rowSet = _executePrivateQuery("SELECT ID, LENGTH FROM DB_TYPES WHERE NAME='" + typeName + "'", st, database);
 					rowSet.CreateCursor();
-					DBInt tYPE_LENGTH = (DBInt)0;
-					DBInt tYPE_ID = (DBInt)0;
+					DBInt typeLength = 0;
+					DBInt typeID = 0;
 
 					if (!rowSet.End)
 					{
-						tYPE_LENGTH = (DBInt)rowSet[(DBChar)"LENGTH"];
-						tYPE_ID = (DBInt)rowSet[(DBChar)"ID"];
+						typeLength = (DBInt)rowSet["LENGTH"];
+						typeID = (DBInt)rowSet["ID"];
 					}
 					else
 					{
-						throw new Exception("Type '" + tYPE_NAME + "' not found.");
+						throw new Exception("Type '" + typeName + "' not found.");
 					}
 
-					if (((TreeNode)p_tree.CurrentNode).RightChild.Type == TreeNodeTypes.INTEGER_LITERAL)
+					if (p_tree.CurrentNode.RightChild.Type == TreeNodeTypes.INTEGER_LITERAL)
 					{
 						p_tree.DescendRightBranch();
-						tYPE_LENGTH = (DBInt)((TreeNode)p_tree.CurrentNode).Value;
+						typeLength = (DBInt)p_tree.CurrentNode.Value;
 					}
 
-					DBInt cOLUMN_ID = st.CreateUniqueID(objectNode);
-					st.InsertColumnNode(database.Name, objectNode.Name, new ColumnNode(cOLUMN_ID, cOLUMN_NAME, tYPE_ID, tYPE_LENGTH, objectNode));
+					DBInt columnID = st.CreateUniqueID(objectNode);
+					st.InsertColumnNode(database.Name, objectNode.Name, new ColumnNode(columnID, columnName, typeID, typeLength, objectNode));
 					p_tree.DescendRightBranch();
 
-					sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(" + cOLUMN_ID + ", " + 
-						objectNode.ID + ", '" + cOLUMN_NAME + "', " + tYPE_ID + ", " + tYPE_LENGTH + ")";
+					sql_stmt = "INSERT INTO DB_COLUMNS(ID, OBJ_ID, NAME, TYPE, LENGTH) VALUES(" + columnID + ", " + 
+						objectNode.ID + ", '" + columnName + "', " + typeID + ", " + typeLength + ")";
 					_executePrivateQuery(sql_stmt, st, database);
 				} 
 
-				RowSet tABLE_CREATED_MESSAGE = new RowSet();
-				tABLE_CREATED_MESSAGE.Message = (DBChar)"Successfully created table.";
+				RowSet tableCreatedMessage = new RowSet();
+				tableCreatedMessage.Message = "Successfully created table.";
 
-				return tABLE_CREATED_MESSAGE;
+				return tableCreatedMessage;
 			}
 		}
 }

@@ -11,7 +11,7 @@ namespace TreeTransformer {
 			//get to beginning
 			p_tree.SetCurrentNodeToRoot();
 			p_tree.DescendRightBranch();
-			switch (((TreeNode)p_tree.CurrentNode).Type) {
+			switch (p_tree.CurrentNode.Type) {
 				case TreeNodeTypes.QUERY_INSERT:
 					return _insertTransform(p_tree, st, database);
 				case TreeNodeTypes.QUERY_SELECT:
@@ -29,88 +29,87 @@ namespace TreeTransformer {
 		}
 		private static ParseTree _insertTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
 			p_tree.DescendRightBranch();
-			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			DBChar object_name = (DBChar)p_tree.CurrentNode.Value;
 			ObjectNode object_node = st.GetObjectNode(database, object_name);
 			RowSet row_set=st.GetObjectNode(database,object_name).MakeRowSet();
 			
 			p_tree.DescendRightBranch();
-			if (((TreeNode)p_tree.CurrentNode).LeftChild==null) {	
+			if (p_tree.CurrentNode.LeftChild==null) {	
 				//default values: the table's columns in their order, each blank (0 for INT) when no values are given
-				((TreeNode)p_tree.CurrentNode).LeftChild=_defaultList(object_node.FirstChild,false);
-				if (((TreeNode)p_tree.CurrentNode).RightChild==null) {
-					((TreeNode)p_tree.CurrentNode).RightChild=_defaultList(object_node.FirstChild,true);
+				p_tree.CurrentNode.LeftChild=_defaultList(object_node.FirstChild,false);
+				if (p_tree.CurrentNode.RightChild==null) {
+					p_tree.CurrentNode.RightChild=_defaultList(object_node.FirstChild,true);
 				}
 			}
 			{
-				row_set.InsertColumn(object_name,(DBChar)"INTERNAL_ID",(DBDataType)(DBInt)0);//internal_id must be zero, if it's not then it's not set...
-				while (((TreeNode)p_tree.CurrentNode).LeftChild!=null) {
-					ColumnNode column=st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).LeftChild.Value);
+				row_set.InsertColumn(object_name,"INTERNAL_ID",(DBInt)0);//internal_id must be zero, if it's not then it's not set...
+				while (p_tree.CurrentNode.LeftChild!=null) {
+					ColumnNode column=st.GetColumnNode(object_node,(DBChar)p_tree.CurrentNode.LeftChild.Value);
 					if (column!=null) {
-						DBDataType data_type=(DBDataType)((TreeNode)p_tree.CurrentNode).RightChild.Value;
-						if (data_type.Type==DBTypes.CHAR && (DBInt)(int)data_type.Length<column.Length) {
-							DBChar tmpLiteral=(DBChar)data_type;							
-							data_type=tmpLiteral+new DBChar(new byte[Convert.ToInt32((column.Length-(DBInt)(int)data_type.Length))]);
+						DBDataType data_type=(DBDataType)p_tree.CurrentNode.RightChild.Value;
+						if (data_type.Type==DBTypes.CHAR && data_type.Length<column.Length) {
+							data_type=(DBChar)data_type+new DBChar(new byte[Convert.ToInt32(column.Length-data_type.Length)]);
 						}
-						row_set.InsertColumn(object_name,(DBChar)((TreeNode)p_tree.CurrentNode).LeftChild.Value,data_type);
-						((TreeNode)p_tree.CurrentNode).LeftChild=((TreeNode)p_tree.CurrentNode).LeftChild.RightChild;
-						((TreeNode)p_tree.CurrentNode).RightChild=((TreeNode)p_tree.CurrentNode).RightChild.RightChild;
+						row_set.InsertColumn(object_name,(DBChar)p_tree.CurrentNode.LeftChild.Value,data_type);
+						p_tree.CurrentNode.LeftChild=p_tree.CurrentNode.LeftChild.RightChild;
+						p_tree.CurrentNode.RightChild=p_tree.CurrentNode.RightChild.RightChild;
 					}
 					else {
 						throw new SchemaException("Column not found in schema.");
 					}
 				}
 			}
-			ParseTreeNode r_node=new ParseTreeNode(TreeNodeTypes.PLAN,350,row_set);
-			((TreeNode)p_tree.CurrentNode).RightChild=(TreeNode)r_node;
+			ParseTreeNode r_node=new ParseTreeNode(TreeNodeTypes.PLAN,ParseTree.INSERT_ROWSET,row_set);
+			p_tree.CurrentNode.RightChild=r_node;
 			return p_tree;
 		}
 		private static TreeNode _defaultList(SchemaTreeNode column, bool blank_values) {
 			if (column==null) {
 				return null;
 			}
-			TreeNode node=blank_values ? new ParseTreeNode(TreeNodeTypes.STRING,370,new DBChar("")) : new ParseTreeNode(TreeNodeTypes.COLUMN_LIST,360,column.Name);
+			TreeNode node=blank_values ? new ParseTreeNode(TreeNodeTypes.STRING,ParseTree.INSERT_VALUE,new DBChar("")) : new ParseTreeNode(TreeNodeTypes.COLUMN_LIST,ParseTree.INSERT_COLUMN,column.Name);
 			node.RightChild=_defaultList(column.NextNode,blank_values);
 			return node;
 		}
 		private static ParseTree _selectTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
-			p_tree.SetCurrentToSubNodeType((TreeNode)p_tree.CurrentNode,TreeNodeTypes.ID);			
-			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
-			((TreeNode)p_tree.CurrentNode).Type=TreeNodeTypes.OBJECT_TYPE_TABLE;
+			p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode,TreeNodeTypes.ID);			
+			DBChar object_name = (DBChar)p_tree.CurrentNode.Value;
+			p_tree.CurrentNode.Type=TreeNodeTypes.OBJECT_TYPE_TABLE;
 			
 			ObjectNode object_node = st.GetObjectNode(database, object_name);
 			if (object_node==null) {
 				throw new SchemaException("Object/table '"+object_name.ToString()+ "' not found in schema.");
 			}
 			p_tree.AscendToNodeType(TreeNodeTypes.COLUMN_LIST);
-			while (((TreeNode)p_tree.CurrentNode).Type==TreeNodeTypes.COLUMN_LIST) {
+			while (p_tree.CurrentNode.Type==TreeNodeTypes.COLUMN_LIST) {
 				//check every column is valid in object
-				st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).Value);
+				st.GetColumnNode(object_node,(DBChar)p_tree.CurrentNode.Value);
 				p_tree.Ascend();
 			}
 			return p_tree;
 		}
 		private static ParseTree _updateTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
-			p_tree.SetCurrentToSubNodeType(((Tree)p_tree).Root,TreeNodeTypes.ID);
-			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			p_tree.SetCurrentToSubNodeType(p_tree.Root,TreeNodeTypes.ID);
+			DBChar object_name = (DBChar)p_tree.CurrentNode.Value;
 			ObjectNode object_node = st.GetObjectNode(database, object_name);
 			if (object_node==null) {
 				throw new SchemaException("Object/table '"+object_name.ToString()+ "' not found in schema.");
 			}
 			//now check all value sizes are less than column sizes
-			p_tree.SetCurrentToSubNodeType(((Tree)p_tree).Root,TreeNodeTypes.QUERY_UPDATE_LIST);
+			p_tree.SetCurrentToSubNodeType(p_tree.Root,TreeNodeTypes.QUERY_UPDATE_LIST);
 			do {
 				p_tree.DescendRightBranch();//GOTO ID
-				ColumnNode column=st.GetColumnNode(object_node,(DBChar)((TreeNode)p_tree.CurrentNode).Value);
-				if (((TreeNode)p_tree.CurrentNode).RightChild.Value is DBChar) {
-					DBChar tmpInstance=(DBChar)((TreeNode)p_tree.CurrentNode).RightChild.Value;
-					if ((DBInt)(int)(tmpInstance.Length)>column.Length) {
-						throw new SchemaException("Value "+tmpInstance.ToString()+" exceeds column length");
+				ColumnNode column=st.GetColumnNode(object_node,(DBChar)p_tree.CurrentNode.Value);
+				if (p_tree.CurrentNode.RightChild.Value is DBChar) {
+					DBChar char_value=(DBChar)p_tree.CurrentNode.RightChild.Value;
+					if (char_value.Length>column.Length) {
+						throw new SchemaException("Value "+char_value.ToString()+" exceeds column length");
 					}
-					tmpInstance.SetLength(Convert.ToInt32(column.Length));//if smaller then set length accordingly which will set the unused space to '0' values
+					char_value.SetLength(Convert.ToInt32(column.Length));//if smaller then set length accordingly which will set the unused space to '0' values
 				}
 				p_tree.DescendRightBranch();//GOTO VALUE
 			}
-			while (((TreeNode)p_tree.CurrentNode).RightChild!=null);
+			while (p_tree.CurrentNode.RightChild!=null);
 			return p_tree;
 		}	
 		private static ParseTree _deleteTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
@@ -118,7 +117,7 @@ namespace TreeTransformer {
 		}
 		private static ParseTree _createTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
 			p_tree.DescendRightBranch();//CREATE, object[database/table]
-			switch (((TreeNode)p_tree.CurrentNode).Type) {
+			switch (p_tree.CurrentNode.Type) {
 				case TreeNodeTypes.ID:
 					return _createTableTransform(p_tree, st, database);
 				case TreeNodeTypes.OBJECT_TYPE_DATABASE:
@@ -127,7 +126,7 @@ namespace TreeTransformer {
 			return p_tree;
 		}
 		private static ParseTree _createTableTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
-			DBChar object_name = (DBChar)((TreeNode)p_tree.CurrentNode).Value;
+			DBChar object_name = (DBChar)p_tree.CurrentNode.Value;
 			if (!st.ObjectExists(database.Name,object_name)) {
 				return p_tree;
 			}
