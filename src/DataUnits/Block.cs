@@ -165,8 +165,7 @@ namespace DataUnits
         {
             if (m_NumBobs == 0)
                 return (0);
-            Int16 bob_id = m_NumBobs;
-            return (bob_id);
+            return (m_NumBobs);
         }
 
         // Helpers.
@@ -201,23 +200,17 @@ namespace DataUnits
 
         private void _updateFreeSpace(Int16 free_space)
         {
-            byte[] free_byte = new byte[2];
-            free_byte = BitConverter.GetBytes(free_space);
-            System.Array.Copy(free_byte, 0, m_Bytes, 6, 2);
+            System.Array.Copy(BitConverter.GetBytes(free_space), 0, m_Bytes, 6, 2);
         }
 
         private void _updateNumBobs(Int16 num_bobs)
         {
-            byte[] bobs = new byte[2];
-            bobs = BitConverter.GetBytes(num_bobs);
-            System.Array.Copy(bobs, 0, m_Bytes, 4, 2);
+            System.Array.Copy(BitConverter.GetBytes(num_bobs), 0, m_Bytes, 4, 2);
         }
 
         private void _updateBlockID(int block_id)
         {
-            byte[] blid = new byte[4];
-            blid = BitConverter.GetBytes(block_id);
-            System.Array.Copy(blid, 0, m_Bytes, 0, 4);
+            System.Array.Copy(BitConverter.GetBytes(block_id), 0, m_Bytes, 0, 4);
         }
 
         private void _readHeaderData()

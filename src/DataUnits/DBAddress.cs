@@ -99,9 +99,7 @@ namespace DataUnits
 		// Overridden methods
 		public override string ToString()
 		{
-			string S;
-		S = "BLOCK ID: " + m_BlockID + ", BOB ID: " + m_BobID;
-			return S;
+			return "BLOCK ID: " + m_BlockID + ", BOB ID: " + m_BobID;
 		}
 	
 		// Conversions

@@ -185,7 +185,7 @@ namespace Indexes {
 
 			// Copy all of p_rows to the p_rows array in serialized node:
 			for (int i = 0; i < p_rows.Length; i++) {
-				p_bytes.SetBytes(p_rows[i].Bytes, 0, lastPosition, (int)p_rows[i].Length);
+				p_bytes.SetBytes(p_rows[i].Bytes, 0, lastPosition, p_rows[i].Length);
 				lastPosition += 4;
 			}
 
@@ -195,7 +195,7 @@ namespace Indexes {
 			 * serialized node:
 			 */
 			for (int i = 0; i < p_children.Length; i++) {
-				p_bytes.SetBytes(p_children[i].Bytes, 0, lastPosition, (int)p_children[i].Length);
+				p_bytes.SetBytes(p_children[i].Bytes, 0, lastPosition, p_children[i].Length);
 				lastPosition += 4;
 			}
 		}

@@ -28,7 +28,7 @@ namespace Indexes {
 					int k = n.GetKey(i);
 
 					// Insert rowdata into new rowset
-					rs.InsertRow(m_fm.GetBOB(n.GetRow(i)), (DBInt)k);
+					rs.InsertRow(m_fm.GetBOB(n.GetRow(i)), k);
 				}
 				return rs;
 			} else {
@@ -39,7 +39,7 @@ namespace Indexes {
 					rs = _scan(child, rs);
 
 					// Insert rowdata into new rowset
-					rs.InsertRow(m_fm.GetBOB(n.GetRow(i)), (DBInt)n.GetKey(i));
+					rs.InsertRow(m_fm.GetBOB(n.GetRow(i)), n.GetKey(i));
 				}
 
 				TableIndexNode rightmost_child = new TableIndexNode();

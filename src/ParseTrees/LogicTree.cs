@@ -49,7 +49,7 @@ namespace ParseTrees
 				// now see if top val on stack is true (row is in return set) or false - call it a day
 				if(((bool)stack.Pop()) == true) 
 				{
-					ret.InsertRow(rs.GetRowBytes(), (DataUnits.DBInt)(object)rs[(DataUnits.DBChar)"INTERNAL_ID"]);
+					ret.InsertRow(rs.GetRowBytes(), (DataUnits.DBInt)rs["INTERNAL_ID"]);
 				}
 				rs.MoveNext();
 			}

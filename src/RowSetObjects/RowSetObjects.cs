@@ -118,7 +118,7 @@ namespace RowSetObjects
 
         public void AddColumn(DBChar object_name, DBChar col_name, DBInt type, DBInt length) {
             if (m_FirstColumn == null) {
-                m_FirstColumn = new ColumnData(m_ArraySize, object_name, (DBChar)"INTERNAL_ID", DBTypes.INTEGER, (DBInt)11);
+                m_FirstColumn = new ColumnData(m_ArraySize, object_name, "INTERNAL_ID", DBTypes.INTEGER, 11);
                 m_FirstColumn.NextColumn = new ColumnData(m_ArraySize, object_name, col_name, type, length);
             }
             else {
@@ -206,7 +206,7 @@ namespace RowSetObjects
                 throw new RowSetException("Column not found in RowSet.");
             }
 
-            if (cd.Type != col_data.Type && col_data.Type != (DBInt)4) {
+            if (cd.Type != col_data.Type && col_data.Type != DBTypes.CHAR) {
                 throw new RowSetException("Column type does not match insert data type.");
             }
 
@@ -296,8 +296,8 @@ namespace RowSetObjects
         }
 
         public DBDataType this[DBInt col_id] {
-            get { return m_Cursor.GetColumnValue(System.Convert.ToInt32((object)col_id)); }
-            set { m_Cursor.SetColumnValue(System.Convert.ToInt32((object)col_id), value); }
+            get { return m_Cursor.GetColumnValue(System.Convert.ToInt32(col_id)); }
+            set { m_Cursor.SetColumnValue(System.Convert.ToInt32(col_id), value); }
         }
 
         public void SetInternalRowID(DBInt value) {
