@@ -38,7 +38,7 @@ namespace DataUnits
 
 		public static implicit operator DBLong (int val)
 		{
-			return new DBLong((long)val);
+			return new DBLong(val);
 		}
 
 

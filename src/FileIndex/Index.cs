@@ -325,7 +325,7 @@ namespace FileIndex
         /// <returns>The blockID of a datablock that has room for the data type</returns>
         public int FindFreeSpaceOnDrive(DBBinaryObject bob, Cache fc)
         {
-            return _findFreeSpace(p_root, ((DBDataType)bob).Length, fc);
+            return _findFreeSpace(p_root, bob.Length, fc);
         }
 
         private int _findFreeSpace(IndexNode n, int space_needed, Cache fc)

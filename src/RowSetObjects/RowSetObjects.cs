@@ -86,13 +86,13 @@ namespace RowSetObjects
         internal bool End {
             get {
                 if (m_row + 1 >= m_rs.ArraySize - 1) {
-                    if (m_row + 1 >= m_rs.ArraySize || (object)m_arrays[0][m_row + 1] == null)
+                    if (m_row + 1 >= m_rs.ArraySize || m_arrays[0][m_row + 1] == null)
                         return true;
                     
                     return false;
                 }
                 else {
-                    if ((object)m_arrays[0][m_row +1] == null) {
+                    if (m_arrays[0][m_row +1] == null) {
                         return true;
                     } else {
                         return false;

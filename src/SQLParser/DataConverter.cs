@@ -11,7 +11,7 @@ namespace SQLParser
             {
                 return "";
             }
-            char[] data = new char[(int)b.Length];
+            char[] data = new char[b.Length];
             fixed (byte* pB = &b[0])
             {
                 fixed (char* pC = &data[0])
