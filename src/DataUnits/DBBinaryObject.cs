@@ -32,8 +32,7 @@ namespace DataUnits
 
         public override string      ToString()
         {
-            string s = "Binary Object, Length: " + m_value.Length;
-            return (s);
+            return ("Binary Object, Length: " + m_value.Length);
         }
     }   // class DBBinaryObject
 }   // DataUnits
