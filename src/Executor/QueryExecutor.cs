@@ -17,15 +17,15 @@ namespace Executor
 				p_tree.DescendRightBranch();
 				switch (p_tree.CurrentNode.Type)
 				{
-				case TreeNodeTypes.INSERT:
+				case TreeNodeTypes.INSERT_COMMAND:
 					return _insert(p_tree, st, database);
-				case TreeNodeTypes.SELECT:
+				case TreeNodeTypes.SELECT_COMMAND:
 					return _select(p_tree, st, database);
-				case TreeNodeTypes.UPDATE:
+				case TreeNodeTypes.UPDATE_COMMAND:
 					return _update(p_tree, st, database);
-				case TreeNodeTypes.DELETE:
+				case TreeNodeTypes.DELETE_COMMAND:
 					return _delete(p_tree, st, database);
-				case TreeNodeTypes.CREATE:
+				case TreeNodeTypes.CREATE_COMMAND:
 					return _create(p_tree, st, database);
 				default:
 					throw new Exception("An exception occurred executing the query.");
@@ -34,9 +34,9 @@ namespace Executor
 
 			private RowSet _insert(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.OBJECT_NAME);
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.TABLE);
 				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
-				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.ROW_SET);
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.ROWSET);
 				RowSet rowSet = (RowSet)p_tree.CurrentNode.Value;
 				rowSet.CreateCursor();
 
@@ -53,14 +53,14 @@ namespace Executor
 
 			private RowSet _select(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.SELECT_OBJECT);
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.TABLE);
 				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
 				RowSet rowSet = st.GetObjectNode(database, objectName).FullScan();
-				p_tree.AscendToNodeType(TreeNodeTypes.SELECT);
+				p_tree.AscendToNodeType(TreeNodeTypes.SELECT_COMMAND);
 
-				if (p_tree.CurrentNode.SubTreeNodeTypeExists(TreeNodeTypes.WHERE_CLAUSE))
+				if (p_tree.CurrentNode.SubTreeNodeTypeExists(TreeNodeTypes.WHERE))
 				{
-					p_tree.SetCurrentToSubNodeType(p_tree.Root.RightChild, TreeNodeTypes.WHERE_CLAUSE);
+					p_tree.SetCurrentToSubNodeType(p_tree.Root.RightChild, TreeNodeTypes.WHERE);
 
 					if (p_tree.CurrentNode != null)
 					{
@@ -69,17 +69,17 @@ namespace Executor
 					}
 				}
 
-				if (p_tree.CurrentNode.Type != TreeNodeTypes.SELECT)
+				if (p_tree.CurrentNode.Type != TreeNodeTypes.SELECT_COMMAND)
 				{
-					p_tree.AscendToNodeType(TreeNodeTypes.SELECT);
+					p_tree.AscendToNodeType(TreeNodeTypes.SELECT_COMMAND);
 				}
 
-				if (p_tree.CurrentNode.RightChild.Type == TreeNodeTypes.COLUMN_NAME)
+				if (p_tree.CurrentNode.RightChild.Type == TreeNodeTypes.COLUMN)
 				{
 					p_tree.DescendRightBranch();
 					RowSet newRowSet = new RowSet();
 
-					while (p_tree.CurrentNode.Type == TreeNodeTypes.COLUMN_NAME)
+					while (p_tree.CurrentNode.Type == TreeNodeTypes.COLUMN)
 					{
 						rowSet.CopyColumnToRowSet(objectName, (DBChar)p_tree.CurrentNode.Value, newRowSet);
 						p_tree.DescendRightBranch();
@@ -100,14 +100,14 @@ namespace Executor
 			private RowSet _update(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
 				RowSet rowSet = _genericSelect(p_tree, st, database);
-				p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.OBJECT_NAME);
+				p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.TABLE);
 				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
 
 				rowSet.CreateCursor();
 
 				while (!rowSet.End)
 				{
-					p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.SET);
+					p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.COLUMNS_VALUES);
 
 					do
 					{
@@ -138,7 +138,7 @@ namespace Executor
 			private RowSet _delete(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
 				RowSet rowSet = _genericSelect(p_tree, st, database);
-				p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.OBJECT_NAME);
+				p_tree.SetCurrentToSubNodeType(p_tree.Root, TreeNodeTypes.TABLE);
 				ObjectNode objectNode = st.GetObjectNode(database, (DBChar)p_tree.CurrentNode.Value);
 				rowSet.CreateCursor();
 
@@ -155,14 +155,14 @@ namespace Executor
 
 			private RowSet _genericSelect(ParseTree p_tree, SchemaTree st, DatabaseNode database)
 			{
-				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.OBJECT_NAME);
+				p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode, TreeNodeTypes.TABLE);
 				DBChar objectName = (DBChar)p_tree.CurrentNode.Value;
 				RowSet rowSet = st.GetObjectNode(database, objectName).FullScan();
-				p_tree.AscendToNodeType(TreeNodeTypes.STATEMENT);
+				p_tree.AscendToNodeType(TreeNodeTypes.QUERY);
 
-				if (p_tree.CurrentNode.SubTreeNodeTypeExists(TreeNodeTypes.WHERE_CLAUSE))
+				if (p_tree.CurrentNode.SubTreeNodeTypeExists(TreeNodeTypes.WHERE))
 				{
-					p_tree.SetCurrentToSubNodeType(p_tree.Root.RightChild, TreeNodeTypes.WHERE_CLAUSE);
+					p_tree.SetCurrentToSubNodeType(p_tree.Root.RightChild, TreeNodeTypes.WHERE);
 
 					if (p_tree.CurrentNode != null)
 					{
@@ -190,9 +190,9 @@ namespace Executor
 
 				switch (p_tree.CurrentNode.Type)
 				{
-				case TreeNodeTypes.OBJECT_NAME:
+				case TreeNodeTypes.TABLE:
 					return _createTable(p_tree, st, database);
-				case TreeNodeTypes.DATABASE_NAME:
+				case TreeNodeTypes.DATABASE:
 					return _createDatabase(p_tree, st, database);
 				default:
 					throw new Exception("An exception occurred executing the query.");
@@ -251,7 +251,7 @@ namespace Executor
 						throw new Exception("Type '" + typeName + "' not found.");
 					}
 
-					if (p_tree.CurrentNode.RightChild.Type == TreeNodeTypes.INTEGER_LITERAL)
+					if (p_tree.CurrentNode.RightChild.Type == TreeNodeTypes.TYPE_INTEGER)
 					{
 						p_tree.DescendRightBranch();
 						typeLength = (DBInt)p_tree.CurrentNode.Value;

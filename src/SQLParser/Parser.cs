@@ -91,31 +91,31 @@ namespace SQLParser
 			// "Select" style queries
 			if (_compareToken(token, KEYWORD_SELECT))
 			{
-				InsertInParseTree(p_tree, TreeNodeTypes.SELECT, ParseTree.SELECT, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.SELECT_COMMAND, ParseTree.SELECT, null);
 				return _select(tokens, p_tree);
 			}
 
 			if (_compareToken(token, KEYWORD_INSERT))
 			{
-				InsertInParseTree(p_tree, TreeNodeTypes.INSERT, ParseTree.INSERT, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.INSERT_COMMAND, ParseTree.INSERT, null);
 				return _insert(tokens, p_tree);
 			}
 
 			if (_compareToken(token, KEYWORD_UPDATE))
 			{
-				InsertInParseTree(p_tree, TreeNodeTypes.UPDATE, ParseTree.UPDATE, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.UPDATE_COMMAND, ParseTree.UPDATE, null);
 				return _update(tokens, p_tree);
 			}
 
 			if (_compareToken(token, KEYWORD_DELETE))
 			{
-				InsertInParseTree(p_tree, TreeNodeTypes.DELETE, ParseTree.DELETE, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.DELETE_COMMAND, ParseTree.DELETE, null);
 				return _delete(tokens, p_tree);
 			}
 
 			if (_compareToken(token, KEYWORD_CREATE))
 			{
-				InsertInParseTree(p_tree, TreeNodeTypes.CREATE, ParseTree.CREATE, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.CREATE_COMMAND, ParseTree.CREATE, null);
 				return _create(tokens, p_tree);
 			}
 
@@ -148,7 +148,7 @@ namespace SQLParser
 			if (token.Type == ScannerTokens.MULTIPLY_SIGN)
 			{
 				Remark("all columns");
-				InsertInParseTree(p_tree, TreeNodeTypes.SELECT_COLUMN_ALL, ParseTree.SELECT_RESULT_COLUMN, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.ALL_COLUMNS, ParseTree.SELECT_RESULT_COLUMN, null);
 			}
 			else if (token.Type == ScannerTokens.SYMBOL)
 			{	
@@ -158,7 +158,7 @@ namespace SQLParser
 						token = tokens.GetToken();
 
 					Remark("column");
-					InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_CHAR_ARRAY, ParseTree.SELECT_RESULT_COLUMN, new DataUnits.DBChar(token.Bytes)); 
+					InsertInParseTree(p_tree, TreeNodeTypes.COLUMN, ParseTree.SELECT_RESULT_COLUMN, new DataUnits.DBChar(token.Bytes)); 
 
 					if (tokens.NextTokenType() != ScannerTokens.COMMA)
 						break;
@@ -183,7 +183,7 @@ namespace SQLParser
 			if (_compareToken(token, KEYWORD_FROM)) 
 			{
 				Remark("from clause");
-				InsertInParseTree(p_tree, TreeNodeTypes.SELECT_FROM, ParseTree.SELECT_SRCTABLES_LIST, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.TABLES_LIST, ParseTree.SELECT_SRCTABLES_LIST, null);
 				p_tree = _objectList(tokens, p_tree);
 			}
 			else
@@ -206,7 +206,7 @@ namespace SQLParser
 					if (token.Type == ScannerTokens.SYMBOL)
 					{
 						Remark("object (table)");
-						InsertInParseTree(p_tree, TreeNodeTypes.TABLE_NAME, ParseTree.SELECT_SRCTABLE, new DataUnits.DBChar(token.Bytes));
+						InsertInParseTree(p_tree, TreeNodeTypes.TABLE, ParseTree.SELECT_SRCTABLE, new DataUnits.DBChar(token.Bytes));
 					}
 					else 					
 						throw new SQLParserException("Malformed object/table list.", 0);
@@ -241,7 +241,7 @@ namespace SQLParser
 				if (tokens.Count == 0)
 					throw new SQLParserException("No expression(s) found after WHERE clause.", 0);	
 
-				InsertInParseTree(p_tree, TreeNodeTypes.SELECT_WHERE, ParseTree.SELECT_WHERE, _selectExpressionList(tokens));
+				InsertInParseTree(p_tree, TreeNodeTypes.WHERE, ParseTree.SELECT_WHERE, _selectExpressionList(tokens));
 			}
 			else
 				throw new SQLParserException("WHERE clause expected.", 0);	
@@ -326,22 +326,22 @@ namespace SQLParser
 					switch (relation)
 					{
 						case ParseTokens.EQUAL :
-							l_tree.Insert(TreeNodeTypes.EQUAL, LogicTree.RELATIONAL, null);
+							l_tree.Insert(TreeNodeTypes.OP_EQUAL, LogicTree.RELATIONAL, null);
 							break;
 						case ParseTokens.NOT_EQUAL :
-							l_tree.Insert(TreeNodeTypes.NOT_EQUAL, LogicTree.RELATIONAL, null);
+							l_tree.Insert(TreeNodeTypes.OP_INEQUAL, LogicTree.RELATIONAL, null);
 							break;
 						case ParseTokens.GREATER_THAN_OR_EQUAL :
-							l_tree.Insert(TreeNodeTypes.GREATER_THAN_OR_EQUAL, LogicTree.RELATIONAL, null);
+							l_tree.Insert(TreeNodeTypes.OP_GREATER_OR_EQUAL, LogicTree.RELATIONAL, null);
 							break;
 						case ParseTokens.LESS_THAN_OR_EQUAL :
-							l_tree.Insert(TreeNodeTypes.LESS_THAN_OR_EQUAL, LogicTree.RELATIONAL, null);
+							l_tree.Insert(TreeNodeTypes.OP_LESS_OR_EQUAL, LogicTree.RELATIONAL, null);
 							break;
 						case ParseTokens.GREATER_THAN :
-							l_tree.Insert(TreeNodeTypes.GREATER_THAN, LogicTree.RELATIONAL, null);
+							l_tree.Insert(TreeNodeTypes.OP_GREATER, LogicTree.RELATIONAL, null);
 							break;
 						case ParseTokens.LESS_THAN :
-							l_tree.Insert(TreeNodeTypes.LESS_THAN, LogicTree.RELATIONAL, null);
+							l_tree.Insert(TreeNodeTypes.OP_LESS, LogicTree.RELATIONAL, null);
 							break;
 					}
 
@@ -372,10 +372,10 @@ namespace SQLParser
 					switch (token.Type)
 					{
 						case ScannerTokens.PLUS_SIGN :
-							l_tree.Insert(TreeNodeTypes.PLUS, LogicTree.ADDSUB, null);
+							l_tree.Insert(TreeNodeTypes.OP_PLUS, LogicTree.ADDSUB, null);
 							break;
 						case ScannerTokens.MINUS_SIGN :
-							l_tree.Insert(TreeNodeTypes.MINUS, LogicTree.ADDSUB, null);
+							l_tree.Insert(TreeNodeTypes.OP_MINUS, LogicTree.ADDSUB, null);
 							break;
 					}				
 
@@ -405,10 +405,10 @@ namespace SQLParser
 					switch (token.Type)
 					{
 						case ScannerTokens.DIVIDE_SIGN :
-							l_tree.Insert(TreeNodeTypes.DIVIDE, LogicTree.MULTDIV, null);
+							l_tree.Insert(TreeNodeTypes.OP_DIVIDE, LogicTree.MULTDIV, null);
 							break;
 						case ScannerTokens.MULTIPLY_SIGN :
-							l_tree.Insert(TreeNodeTypes.MULTIPLY, LogicTree.MULTDIV, null);
+							l_tree.Insert(TreeNodeTypes.OP_MULTIPLY, LogicTree.MULTDIV, null);
 							break;
 					}				
 
@@ -428,7 +428,7 @@ namespace SQLParser
 				{
 					Remark("unary plus");
 					tokens.GetToken();
-					l_tree.Insert(TreeNodeTypes.UNARY_PLUS, LogicTree.UNARY, null);
+					l_tree.Insert(TreeNodeTypes.OP_POSITIVE, LogicTree.UNARY, null);
 					break;
 				}
 
@@ -436,7 +436,7 @@ namespace SQLParser
 				{
 					Remark("unary minus");
 					tokens.GetToken();
-					l_tree.Insert(TreeNodeTypes.UNARY_MINUS, LogicTree.UNARY, null);
+					l_tree.Insert(TreeNodeTypes.OP_NEGATIVE, LogicTree.UNARY, null);
 					break;
 				}
 			}
@@ -452,13 +452,13 @@ namespace SQLParser
 			{
 				tokens.GetToken();
 				Remark("NOT expression");
-				l_tree.Insert(TreeNodeTypes.NOT_EXPR, LogicTree.NOT, null);
+				l_tree.Insert(TreeNodeTypes.OP_NOT, LogicTree.NOT, null);
 
 				while (_compareToken(tokens.Peek(), KEYWORD_NOT))
 				{
 					tokens.GetToken();
 					Remark("NOT expression");
-					l_tree.Insert(TreeNodeTypes.NOT_EXPR, LogicTree.NOT, null);
+					l_tree.Insert(TreeNodeTypes.OP_NOT, LogicTree.NOT, null);
 				}
 			
 				l_tree = _selectPrimitiveElement(tokens,l_tree);
@@ -476,21 +476,21 @@ namespace SQLParser
 				case ScannerTokens.INT :
 				{
 					Remark("integer");
-					l_tree.Insert( TreeNodeTypes.INT , LogicTree.PRIMITIVE, new DataUnits.DBInt(DataConverter.AsciiToInt(token.Bytes)));
+					l_tree.Insert( TreeNodeTypes.TYPE_INTEGER , LogicTree.PRIMITIVE, new DataUnits.DBInt(DataConverter.AsciiToInt(token.Bytes)));
 					break;
 				}
 
 				case ScannerTokens.STRING :
 				{
 					Remark("string");
-					l_tree.Insert( TreeNodeTypes.STRING, LogicTree.PRIMITIVE, new DataUnits.DBChar(token.Bytes));
+					l_tree.Insert( TreeNodeTypes.TYPE_CHAR, LogicTree.PRIMITIVE, new DataUnits.DBChar(token.Bytes));
 					break;
 				}
 
 				case ScannerTokens.LEFT_PAREN :
 				{
 					Remark("subexpression begin");
-					l_tree.Insert(TreeNodeTypes.SUBEXPRESSION, LogicTree.PRIMITIVE, _selectExpressionList(tokens));
+					l_tree.Insert(TreeNodeTypes.EXPRESSION, LogicTree.PRIMITIVE, _selectExpressionList(tokens));
 
 					token = tokens.GetToken();
 					if (token.Type != ScannerTokens.RIGHT_PAREN)
@@ -503,7 +503,7 @@ namespace SQLParser
 				case ScannerTokens.SYMBOL :
 				{
 					Remark("symbol");
-					l_tree.Insert(TreeNodeTypes.SYMBOL, LogicTree.PRIMITIVE, new DataUnits.DBChar(token.Bytes));
+					l_tree.Insert(TreeNodeTypes.DB_COLUMN, LogicTree.PRIMITIVE, new DataUnits.DBChar(token.Bytes));
 					break;
 				}
 			}
@@ -610,7 +610,7 @@ namespace SQLParser
 			if (tokens.Peek().Type == ScannerTokens.SYMBOL)
 			{
 				ScannerToken table = tokens.GetToken();
-				InsertInParseTree(p_tree, TreeNodeTypes.TABLE_NAME, ParseTree.INSERT_TABLE, new DataUnits.DBChar(table.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.TABLE, ParseTree.INSERT_TABLE, new DataUnits.DBChar(table.Bytes));
 				Remark("Object (Table)");
 
 				p_tree = _insertColumnList(tokens, p_tree);
@@ -639,7 +639,7 @@ namespace SQLParser
 						if (token.Type == ScannerTokens.COMMA)
 							token = tokens.GetToken();
 
-						InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_CHAR_ARRAY, ParseTree.INSERT_COLUMN, new DataUnits.DBChar(token.Bytes));
+						InsertInParseTree(p_tree, TreeNodeTypes.COLUMN, ParseTree.INSERT_COLUMN, new DataUnits.DBChar(token.Bytes));
 						Remark("column");
 
 						if (tokens.NextTokenType() != ScannerTokens.COMMA)
@@ -670,7 +670,7 @@ namespace SQLParser
 				if (_compareToken(tokens.Peek(), KEYWORD_VALUES))
 				{
 					tokens.GetToken(); // Clear off this token, since it has already been checked.
-					InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_IS_VALUE_EDGE, ParseTree.INSERT_COLUMNS_VALUES, null);
+					InsertInParseTree(p_tree, TreeNodeTypes.COLUMNS_VALUES, ParseTree.INSERT_COLUMNS_VALUES, null);
 					Remark("VALUES");
 				}
 				else
@@ -688,7 +688,7 @@ namespace SQLParser
 			if (_compareToken(tokens.Peek(), KEYWORD_VALUES))
 			{
 				Remark("VALUES");
-				InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_IS_VALUE_EDGE, ParseTree.INSERT_COLUMNS_VALUES, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.COLUMNS_VALUES, ParseTree.INSERT_COLUMNS_VALUES, null);
 				tokens.GetToken(); // Clear off this token, since it has already been checked.
 
 				if (tokens.Peek().Type == ScannerTokens.LEFT_PAREN)
@@ -705,12 +705,12 @@ namespace SQLParser
 
 							if (token.Type == ScannerTokens.STRING)
 							{
-								InsertInParseTree(p_tree, TreeNodeTypes.STRING, ParseTree.INSERT_VALUE, new DataUnits.DBChar(token.Bytes));
+								InsertInParseTree(p_tree, TreeNodeTypes.TYPE_CHAR, ParseTree.INSERT_VALUE, new DataUnits.DBChar(token.Bytes));
 								Remark("string");
 							}
 							else if (token.Type == ScannerTokens.INT)
 							{
-								InsertInParseTree(p_tree, TreeNodeTypes.INT, ParseTree.INSERT_VALUE, new DataUnits.DBInt(DataConverter.AsciiToInt(token.Bytes)));
+								InsertInParseTree(p_tree, TreeNodeTypes.TYPE_INTEGER, ParseTree.INSERT_VALUE, new DataUnits.DBInt(DataConverter.AsciiToInt(token.Bytes)));
 								Remark("integer");
 							}
 							else
@@ -752,7 +752,7 @@ namespace SQLParser
 				ScannerToken table = tokens.GetToken();
 				Remark("Object (Table)");
 				
-				InsertInParseTree(p_tree, TreeNodeTypes.TABLE_NAME, ParseTree.UPDATE_TABLE, new DataUnits.DBChar(table.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.TABLE, ParseTree.UPDATE_TABLE, new DataUnits.DBChar(table.Bytes));
 				
 				if (_compareToken(tokens.Peek(), KEYWORD_SET))
 				{
@@ -770,7 +770,7 @@ namespace SQLParser
 
 		private ParseTree _updateColumnValues(TokenQueueWrapper tokens, ParseTree p_tree)
 		{
-			InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_IS_VALUE_EDGE, ParseTree.UPDATE_COLUMN_VALUE, null);
+			InsertInParseTree(p_tree, TreeNodeTypes.COLUMNS_VALUES, ParseTree.UPDATE_COLUMN_VALUE, null);
 			while (_compareToken(tokens.Peek(), KEYWORD_WHERE) == false && tokens.Count > 0)
 			{
 				ScannerToken column = tokens.GetToken();
@@ -781,7 +781,7 @@ namespace SQLParser
 				if (column.Type == ScannerTokens.SYMBOL)
 				{
 					Remark("column");
-					InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_CHAR_ARRAY, ParseTree.UPDATE_COLUMN, new DataUnits.DBChar(column.Bytes));
+					InsertInParseTree(p_tree, TreeNodeTypes.COLUMN, ParseTree.UPDATE_COLUMN, new DataUnits.DBChar(column.Bytes));
 
 					column = tokens.GetToken();
 				}
@@ -802,13 +802,13 @@ namespace SQLParser
 					if (column.Type == ScannerTokens.INT)
 					{
 						Remark("integer");
-						InsertInParseTree(p_tree, TreeNodeTypes.INT, ParseTree.UPDATE_VALUE, new DataUnits.DBInt(DataConverter.AsciiToInt(column.Bytes)));
+						InsertInParseTree(p_tree, TreeNodeTypes.TYPE_INTEGER, ParseTree.UPDATE_VALUE, new DataUnits.DBInt(DataConverter.AsciiToInt(column.Bytes)));
 					}
 
 					if (column.Type == ScannerTokens.STRING)
 					{
 						Remark("string");
-						InsertInParseTree(p_tree, TreeNodeTypes.STRING, ParseTree.UPDATE_VALUE, new DataUnits.DBChar(column.Bytes));
+						InsertInParseTree(p_tree, TreeNodeTypes.TYPE_CHAR, ParseTree.UPDATE_VALUE, new DataUnits.DBChar(column.Bytes));
 					}
 				}
 				else
@@ -824,7 +824,7 @@ namespace SQLParser
 		private ParseTree _updateWhere(TokenQueueWrapper tokens, ParseTree p_tree)
 		{
 			tokens.GetToken(); // clear off the WHERE token which we have already checked.
-			InsertInParseTree(p_tree, TreeNodeTypes.SELECT_WHERE, ParseTree.UPDATE_WHERE, _selectExpressionList(tokens));
+			InsertInParseTree(p_tree, TreeNodeTypes.WHERE, ParseTree.UPDATE_WHERE, _selectExpressionList(tokens));
 			return p_tree;
 		}
 
@@ -856,7 +856,7 @@ namespace SQLParser
 				ScannerToken table = tokens.GetToken();
 				Remark("Object (Table)");
 				
-				InsertInParseTree(p_tree, TreeNodeTypes.TABLE_NAME, ParseTree.DELETE_TABLE, new DataUnits.DBChar(table.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.TABLE, ParseTree.DELETE_TABLE, new DataUnits.DBChar(table.Bytes));
 
 				if (tokens.Count > 0)
 					p_tree = _deleteWhere(tokens, p_tree);
@@ -871,7 +871,7 @@ namespace SQLParser
 		{
 			if (!_compareToken(tokens.GetToken(), KEYWORD_WHERE)) // clear off the WHERE token.
 				throw new SQLParserException("WHERE clause expected.", 0);
-			InsertInParseTree(p_tree, TreeNodeTypes.SELECT_WHERE, ParseTree.DELETE_WHERE, _selectExpressionList(tokens));
+			InsertInParseTree(p_tree, TreeNodeTypes.WHERE, ParseTree.DELETE_WHERE, _selectExpressionList(tokens));
 			return p_tree;
 		}
 
@@ -906,7 +906,7 @@ namespace SQLParser
 			{
 				Remark("create table -adding token");
 				ScannerToken token = tokens.GetToken();
-				InsertInParseTree(p_tree, TreeNodeTypes.TABLE_NAME, ParseTree.CREATE_TABLE, new DataUnits.DBChar(token.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.TABLE, ParseTree.CREATE_TABLE, new DataUnits.DBChar(token.Bytes));
 
 				return _createTableColumns(tokens, p_tree);
 			}
@@ -940,7 +940,7 @@ namespace SQLParser
 			{
 				Remark("column name");
 				ScannerToken token = tokens.GetToken();
-				InsertInParseTree(p_tree, TreeNodeTypes.TERMINAL_CHAR_ARRAY, ParseTree.CREATE_COLUMN, new DataUnits.DBChar(token.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.COLUMN, ParseTree.CREATE_COLUMN, new DataUnits.DBChar(token.Bytes));
 				return _createTableColumnsType(tokens, p_tree);
 			}
 			else
@@ -956,13 +956,13 @@ namespace SQLParser
 				if (_compareToken(token, KEYWORD_INT))
 				{
 					Remark("column type int");
-					InsertInParseTree(p_tree, TreeNodeTypes.INT, ParseTree.CREATE_COLUMN_INT, new DataUnits.DBChar(token.Bytes));
+					InsertInParseTree(p_tree, TreeNodeTypes.TYPE_INTEGER, ParseTree.CREATE_COLUMN_INT, new DataUnits.DBChar(token.Bytes));
 					
 				}
 				else if (_compareToken(token, KEYWORD_CHAR))
 				{
 					Remark("column type char");
-					InsertInParseTree(p_tree, TreeNodeTypes.STRING, ParseTree.CREATE_COLUMN_CHAR, new DataUnits.DBChar(token.Bytes));
+					InsertInParseTree(p_tree, TreeNodeTypes.TYPE_CHAR, ParseTree.CREATE_COLUMN_CHAR, new DataUnits.DBChar(token.Bytes));
 				}
 				else
 					throw new SQLParserException("Expected data type.", 0);
@@ -985,7 +985,7 @@ namespace SQLParser
 			{
 				Remark("column length");
 				ScannerToken token = tokens.GetToken();
-				InsertInParseTree(p_tree, TreeNodeTypes.INT, ParseTree.CREATE_COLUMN_LENGTH, new DataUnits.DBInt(DataConverter.AsciiToInt(token.Bytes)));
+				InsertInParseTree(p_tree, TreeNodeTypes.TYPE_INTEGER, ParseTree.CREATE_COLUMN_LENGTH, new DataUnits.DBInt(DataConverter.AsciiToInt(token.Bytes)));
 				if (tokens.Peek().Type == ScannerTokens.RIGHT_PAREN)
 				{
 					tokens.GetToken();
@@ -1018,7 +1018,7 @@ namespace SQLParser
 			{
 				tokens.GetToken();
 				Remark("NULL");
-				InsertInParseTree(p_tree, TreeNodeTypes.IS_NULL, ParseTree.CREATE_COLUMN_NULL, null);
+				InsertInParseTree(p_tree, TreeNodeTypes.NULL, ParseTree.CREATE_COLUMN_NULL, null);
 			}
 			else
 				throw new SQLParserException("Expected NULL or NOT NULL", 0);	
@@ -1039,7 +1039,7 @@ namespace SQLParser
 			{
 				Remark("create database -adding token");
 				ScannerToken token = tokens.GetToken();
-				InsertInParseTree(p_tree, TreeNodeTypes.DATABASE_NAME, ParseTree.CREATE_DATABASE, new DataUnits.DBChar(token.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.DATABASE, ParseTree.CREATE_DATABASE, new DataUnits.DBChar(token.Bytes));
 				return _createDatabaseFile(tokens, p_tree);
 			}
 			else
@@ -1051,7 +1051,7 @@ namespace SQLParser
 			{
 				Remark("file name");
 				ScannerToken token = tokens.GetToken();
-				InsertInParseTree(p_tree, TreeNodeTypes.DATABASE_FILE, ParseTree.CREATE_DATABASE_DATAFILE, new DataUnits.DBChar(token.Bytes));
+				InsertInParseTree(p_tree, TreeNodeTypes.DATAFILE, ParseTree.CREATE_DATABASE_DATAFILE, new DataUnits.DBChar(token.Bytes));
 				
 				return p_tree;
 			}

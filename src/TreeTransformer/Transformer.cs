@@ -12,17 +12,17 @@ namespace TreeTransformer {
 			p_tree.SetCurrentNodeToRoot();
 			p_tree.DescendRightBranch();
 			switch (p_tree.CurrentNode.Type) {
-				case TreeNodeTypes.QUERY_INSERT:
+				case TreeNodeTypes.INSERT_COMMAND:
 					return _insertTransform(p_tree, st, database);
-				case TreeNodeTypes.QUERY_SELECT:
+				case TreeNodeTypes.SELECT_COMMAND:
 					return _selectTransform(p_tree, st, database);
-				case TreeNodeTypes.QUERY_UPDATE:
+				case TreeNodeTypes.UPDATE_COMMAND:
 					return _updateTransform(p_tree, st, database);
-				case TreeNodeTypes.QUERY_DELETE:
+				case TreeNodeTypes.DELETE_COMMAND:
 					return _deleteTransform(p_tree, st, database);
 				case TreeNodeTypes.QUERY_IMPORT:
 					return _insertTransform(p_tree, st, database);
-				case TreeNodeTypes.QUERY_CREATE:
+				case TreeNodeTypes.CREATE_COMMAND:
 					return _createTransform(p_tree, st, database);
 			}
 			return new ParseTree();
@@ -59,7 +59,7 @@ namespace TreeTransformer {
 					}
 				}
 			}
-			ParseTreeNode r_node=new ParseTreeNode(TreeNodeTypes.PLAN,ParseTree.INSERT_ROWSET,row_set);
+			ParseTreeNode r_node=new ParseTreeNode(TreeNodeTypes.ROWSET,ParseTree.INSERT_ROWSET,row_set);
 			p_tree.CurrentNode.RightChild=r_node;
 			return p_tree;
 		}
@@ -67,21 +67,20 @@ namespace TreeTransformer {
 			if (column==null) {
 				return null;
 			}
-			TreeNode node=blank_values ? new ParseTreeNode(TreeNodeTypes.STRING,ParseTree.INSERT_VALUE,new DBChar("")) : new ParseTreeNode(TreeNodeTypes.COLUMN_LIST,ParseTree.INSERT_COLUMN,column.Name);
+			TreeNode node=blank_values ? new ParseTreeNode(TreeNodeTypes.TYPE_CHAR,ParseTree.INSERT_VALUE,new DBChar("")) : new ParseTreeNode(TreeNodeTypes.COLUMN,ParseTree.INSERT_COLUMN,column.Name);
 			node.RightChild=_defaultList(column.NextNode,blank_values);
 			return node;
 		}
 		private static ParseTree _selectTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
-			p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode,TreeNodeTypes.ID);			
+			p_tree.SetCurrentToSubNodeType(p_tree.CurrentNode,TreeNodeTypes.TABLE);			
 			DBChar object_name = (DBChar)p_tree.CurrentNode.Value;
-			p_tree.CurrentNode.Type=TreeNodeTypes.OBJECT_TYPE_TABLE;
 			
 			ObjectNode object_node = st.GetObjectNode(database, object_name);
 			if (object_node==null) {
 				throw new SchemaException("Object/table '"+object_name.ToString()+ "' not found in schema.");
 			}
-			p_tree.AscendToNodeType(TreeNodeTypes.COLUMN_LIST);
-			while (p_tree.CurrentNode.Type==TreeNodeTypes.COLUMN_LIST) {
+			p_tree.AscendToNodeType(TreeNodeTypes.COLUMN);
+			while (p_tree.CurrentNode.Type==TreeNodeTypes.COLUMN) {
 				//check every column is valid in object
 				st.GetColumnNode(object_node,(DBChar)p_tree.CurrentNode.Value);
 				p_tree.Ascend();
@@ -89,14 +88,14 @@ namespace TreeTransformer {
 			return p_tree;
 		}
 		private static ParseTree _updateTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
-			p_tree.SetCurrentToSubNodeType(p_tree.Root,TreeNodeTypes.ID);
+			p_tree.SetCurrentToSubNodeType(p_tree.Root,TreeNodeTypes.TABLE);
 			DBChar object_name = (DBChar)p_tree.CurrentNode.Value;
 			ObjectNode object_node = st.GetObjectNode(database, object_name);
 			if (object_node==null) {
 				throw new SchemaException("Object/table '"+object_name.ToString()+ "' not found in schema.");
 			}
 			//now check all value sizes are less than column sizes
-			p_tree.SetCurrentToSubNodeType(p_tree.Root,TreeNodeTypes.QUERY_UPDATE_LIST);
+			p_tree.SetCurrentToSubNodeType(p_tree.Root,TreeNodeTypes.COLUMNS_VALUES);
 			do {
 				p_tree.DescendRightBranch();//GOTO ID
 				ColumnNode column=st.GetColumnNode(object_node,(DBChar)p_tree.CurrentNode.Value);
@@ -118,9 +117,9 @@ namespace TreeTransformer {
 		private static ParseTree _createTransform(ParseTree p_tree, SchemaTree st, DatabaseNode database) {
 			p_tree.DescendRightBranch();//CREATE, object[database/table]
 			switch (p_tree.CurrentNode.Type) {
-				case TreeNodeTypes.ID:
+				case TreeNodeTypes.TABLE:
 					return _createTableTransform(p_tree, st, database);
-				case TreeNodeTypes.OBJECT_TYPE_DATABASE:
+				case TreeNodeTypes.DATABASE:
 					return _createDatabaseTransform(p_tree, st, database);
 			}
 			return p_tree;
