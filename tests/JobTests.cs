@@ -25,6 +25,11 @@ namespace SharpClaw.Tests
 				db.CreateTestTable();
 				Assert.Equal(new[] { "1 alpha", "2 beta", "3 gamma" }, db.Rows("SELECT * FROM TestTable"));
 				Assert.Equal(new[] { "0 4 ID 2 4", "1 4 NAME 4 40" }, db.Rows("SELECT * FROM DB_COLUMNS WHERE OBJ_ID = 4"));
+
+				// a new table's index root can hold the quote byte (here object 39)
+				Assert.Equal("Successfully created table.", db.Run("create table T2 (a int not null)").Message.ToString());
+				db.Run("insert into T2 values(5)");
+				Assert.Equal(new[] { "5" }, db.Rows("SELECT * FROM T2"));
 			}
 		}
 

@@ -227,7 +227,7 @@ namespace Executor
 				_executePrivateQuery(sql_stmt, st, database);
 				DBInt indexID = st.CreateUniqueID(st.GetObjectNode(database, "DB_INDEXES"));
 				sql_stmt = "INSERT INTO DB_INDEXES(ID, OBJ_ID, COL_ID, NAME, ROOT) VALUES(" + indexID + ", " +
-					objectNode.ID + ", 0, '" + objectNode.Name +	"', '" + objectNode.IndexRoot.ToDBChar() + "')";
+					objectNode.ID + ", 0, '" + objectNode.Name +	"', '" + objectNode.IndexRoot.ToDBChar().ToString().Replace("'", "''") + "')";
 				_executePrivateQuery(sql_stmt, st, database);
 
 				while (p_tree.CurrentNode.RightChild != null)
