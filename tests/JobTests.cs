@@ -30,6 +30,11 @@ namespace SharpClaw.Tests
 				Assert.Equal("Successfully created table.", db.Run("create table T2 (a int not null)").Message.ToString());
 				db.Run("insert into T2 values(5)");
 				Assert.Equal(new[] { "5" }, db.Rows("SELECT * FROM T2"));
+
+				Assert.Equal("Successfully created table.", db.Run("create table TestTable2 (ab int null, a int null)").Message.ToString());
+				db.Run("insert into TestTable2(ab, a) values(7, 8)");
+				Assert.Equal(new[] { "8 7" }, db.Rows("SELECT a, ab FROM TestTable2"));
+				Assert.Equal(3, db.Rows("SELECT * FROM TestTable").Count);
 			}
 		}
 

@@ -38,11 +38,13 @@ namespace SharpClaw.Tests
 				Assert.Equal(new[] { "gamma" }, db.Rows("SELECT name FROM TestTable WHERE name >= 'gamma'"));
 				Assert.Equal(new[] { "alpha", "beta" }, db.Rows("SELECT name FROM TestTable WHERE name <= 'beta'"));
 				Assert.Equal(new[] { "alpha", "beta", "gamma" }, db.Rows("SELECT name FROM TestTable WHERE name <> '" + new string('x', 33000) + "'"));
+				db.Run("insert into TestTable(id, name) values(4, 'al')");
+				Assert.Equal(new[] { "al" }, db.Rows("SELECT name FROM TestTable WHERE name = 'al'"));
 			}
 		}
 
 		[Fact]
-		public void CharComparedOverTheShorterLength()
+		public void CharPaddedWithZerosEqualsOnlyItsValue()
 		{
 			DBChar padded = new DBChar(new byte[] { (byte)'b', (byte)'e', (byte)'t', (byte)'a', 0, 0 });
 			DBChar beta = "beta";
@@ -50,8 +52,10 @@ namespace SharpClaw.Tests
 			DBChar betb = "betb";
 
 			Assert.True(padded.OpEqual(padded, beta));
-			Assert.True(padded.OpEqual(padded, bet));
-			Assert.False(padded.OpNotEqual(padded, bet));
+			Assert.False(padded.OpEqual(padded, bet));
+			Assert.True(padded.OpNotEqual(padded, bet));
+			Assert.True(padded.OpGreater(padded, bet));
+			Assert.True(padded.OpLess(bet, padded));
 			Assert.True(padded.OpNotEqual(padded, betb));
 			Assert.True(padded.OpLess(padded, betb));
 			Assert.False(padded.OpGreater(padded, betb));

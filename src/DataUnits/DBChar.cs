@@ -165,7 +165,8 @@ namespace DataUnits
 				return _compare((DBChar)lhs, (DBChar)rhs) < 0;
 			}
 
-			// Compares the bytes in order over the shorter length, as == does.
+			// Compares the bytes in order over the shorter length; past it, the longer one is the
+			// greater where it holds more than the zero bytes that pad a stored CHAR(n).
 			private static int _compare(DBChar lhs, DBChar rhs)
 			{
 				int min = lhs.Length;
@@ -174,30 +175,26 @@ namespace DataUnits
 				{
 					if (lhs.Bytes[i] != rhs.Bytes[i]) { return lhs.Bytes[i] - rhs.Bytes[i]; }
 				}
+				for (int i = min; i < lhs.Length; i++)
+				{
+					if (lhs.Bytes[i] != 0) { return 1; }
+				}
+				for (int i = min; i < rhs.Length; i++)
+				{
+					if (rhs.Bytes[i] != 0) { return -1; }
+				}
 				return 0;
 			}
 
 					
 			public static bool operator==(DBChar lhs, DBChar rhs)
 			{
-				int min = lhs.Length;
-				if (lhs.Length > rhs.Length) { min = rhs.Length; }
-				for (int i = 0; i < min; i++)
-				{	
-					if (lhs.Bytes[i] != rhs.Bytes[i]) { return false; }
-				}
-				return true;
+				return _compare(lhs, rhs) == 0;
 			}
 			
 			public static bool operator!=(DBChar lhs, DBChar rhs)
 			{
-				int min = lhs.Length;
-				if (lhs.Length > rhs.Length) { min = rhs.Length; }
-				for (int i = 0; i < min; i++)
-				{	
-					if (lhs.Bytes[i] != rhs.Bytes[i]) { return true; }
-				}
-				return false;
+				return _compare(lhs, rhs) != 0;
 			}
 			
 			public static DBChar operator+(DBChar lhs, DBChar rhs)
