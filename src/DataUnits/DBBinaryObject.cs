@@ -16,7 +16,7 @@ namespace DataUnits
             this.SetBytes(bytes, 0, 0, bytes.Length);
         }
         public DBBinaryObject()
-        {}
+            { m_value = new byte[0]; }
         
 
         // Access value.

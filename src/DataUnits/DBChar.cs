@@ -96,7 +96,7 @@ namespace DataUnits
 			{
 				if (!(o is DBChar))
 				{
-					throw new ArgumentException();	
+					return false;
 				}
 
 				DBChar their_value = (DBChar)o;

@@ -39,7 +39,7 @@ namespace DataUnits
         public override bool Equals(object o)
         {
             if (!(o is DBInt)) 
-                throw new System.ArgumentException();
+                return false;
 
             DBInt d = (DBInt)o;
 
@@ -304,7 +304,7 @@ namespace DataUnits
             }
         Object IConvertible.ToType(Type conversion_type, IFormatProvider format)
             {
-                return this;
+                return conversion_type.IsInstanceOfType(this) ? this : Convert.ChangeType(_BytesToInt32, conversion_type, format);
             }
         ushort IConvertible.ToUInt16(IFormatProvider format)
             {

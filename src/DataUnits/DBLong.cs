@@ -47,7 +47,7 @@ namespace DataUnits
 		{
 			if (!(o is DBLong))
 			{
-				throw new ArgumentException();	
+				return false;
 			}
 			
 			DBLong their_value = (DBLong)o;
@@ -353,7 +353,7 @@ namespace DataUnits
 
 		object IConvertible.ToType(Type conversion_type, IFormatProvider format)
 		{
-			return this;
+			return conversion_type.IsInstanceOfType(this) ? this : Convert.ChangeType(_BytesToInt64, conversion_type, format);
 		}
 
 		ushort IConvertible.ToUInt16(IFormatProvider format)

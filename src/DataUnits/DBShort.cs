@@ -35,7 +35,7 @@ namespace DataUnits
         public override bool Equals(object o)
         {
             if (!(o is DBShort)) 
-                throw new System.ArgumentException();
+                return false;
 
             DBShort d = (DBShort)o;
 
@@ -182,7 +182,7 @@ namespace DataUnits
                     {
                         fixed (byte* rhs_p = rhs.Bytes)
                         {
-                            return (unchecked((DBShort)Convert.ToInt16(*((Int16*)lhs_p) + *((Int16*)rhs_p))));
+                            return (unchecked((DBShort)(Int16)(*((Int16*)lhs_p) + *((Int16*)rhs_p))));
                         }
                     }
                 }
@@ -195,7 +195,7 @@ namespace DataUnits
                     {
                         fixed (byte* rhs_p = rhs.Bytes)
                         {
-                            return (unchecked((DBShort)Convert.ToInt16(*((Int16*)lhs_p) - *((Int16*)rhs_p))));
+                            return (unchecked((DBShort)(Int16)(*((Int16*)lhs_p) - *((Int16*)rhs_p))));
                         }
                     }
                 }
@@ -208,7 +208,7 @@ namespace DataUnits
                     {
                         fixed (byte* rhs_p = rhs.Bytes)
                         {
-                            return (unchecked((DBShort)Convert.ToInt16(*((Int16*)lhs_p) * *((Int16*)rhs_p))));
+                            return (unchecked((DBShort)(Int16)(*((Int16*)lhs_p) * *((Int16*)rhs_p))));
                         }
                     }
                 }
@@ -221,7 +221,7 @@ namespace DataUnits
                     {
                         fixed (byte* rhs_p = rhs.Bytes)
                         {
-                            return (unchecked((DBShort)Convert.ToInt16(*((Int16*)lhs_p) / *((Int16*)rhs_p))));
+                            return (unchecked((DBShort)(Int16)(*((Int16*)lhs_p) / *((Int16*)rhs_p))));
                         }
                     }
                 }
@@ -314,7 +314,7 @@ namespace DataUnits
 
         Object IConvertible.ToType(Type conversion_type, IFormatProvider format)
             {
-                return this;
+                return conversion_type.IsInstanceOfType(this) ? this : Convert.ChangeType(_BytesToInt16, conversion_type, format);
             }
 
         ushort IConvertible.ToUInt16(IFormatProvider format)
