@@ -399,7 +399,7 @@ namespace FileCache {
                             }
                         }
                     }
-                    _delete(y, k);
+                    return _delete(y, k);
                 }
             }
             return true;

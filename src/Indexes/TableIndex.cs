@@ -702,7 +702,7 @@ namespace Indexes {
 					}
 
 					// There are enough nodes, plow on
-					_delete(child, k);
+					return _delete(child, k);
 				}
 			}
 			return true;
