@@ -175,7 +175,8 @@ namespace Schema
 		{
 			m_Index = new TableIndex(m_Database.FileManager, index_root);
 			m_HighValue = m_Index.HighValue(index_root);
-			m_HighValue ++;
+			if (m_HighValue < 0)
+				m_HighValue = 0;
 		}
 
 
@@ -479,7 +480,8 @@ namespace Schema
         {
             SchemaTreeNode c = GetDatabaseNode(database_id);
             c = _findChildInNode(c, object_id);
-            c = _findChildInNode(c, column_id);
+            if(c != null)
+                c = _findChildInNode(c, column_id);
 
             if(c != null)
                 return (ColumnNode)c;
@@ -492,7 +494,8 @@ namespace Schema
         {
             SchemaTreeNode c = GetDatabaseNode(database_name);
             c = _findChildInNode(c, object_name);
-            c = _findChildInNode(c, column_name);
+            if(c != null)
+                c = _findChildInNode(c, column_name);
 
             if(c != null)
                 return (ColumnNode)c;
@@ -503,8 +506,9 @@ namespace Schema
 
         public bool ColumnExists(DBChar database_name, DBChar object_name, DBChar column_name)
         {
-            SchemaTreeNode c = GetDatabaseNode(database_name);
-            c = _findChildInNode(c, object_name);
+            SchemaTreeNode c = _findChildInNode(m_Root, database_name);
+            if(c != null)
+                c = _findChildInNode(c, object_name);
 
             if(c != null && _findChildInNode(c, column_name) != null)
                 return true;
