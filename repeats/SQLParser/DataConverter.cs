@@ -34,7 +34,7 @@ namespace SQLParser
 				}
 			}
 
-			return new string(ch);
+			return new string(ch).TrimEnd('\0');
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace SQLParser
                     }
                 }
             }
-            return new String(data);
+            return new String(data).TrimEnd('\0');
         }
 
         //ASCII digits of an integer literal to int

@@ -157,6 +157,9 @@ namespace SQLParser
 					if (token.Type == ScannerTokens.COMMA)
 						token = tokens.GetToken();
 
+					if (token.Type != ScannerTokens.SYMBOL)
+						throw new SQLParserException("Result columns list missing or malformed.", 0);
+
 					Remark("column");
 					InsertInParseTree(p_tree, TreeNodeTypes.COLUMN, ParseTree.SELECT_RESULT_COLUMN, new DataUnits.DBChar(token.Bytes)); 
 
@@ -461,7 +464,8 @@ namespace SQLParser
 					l_tree.Insert(TreeNodeTypes.OP_NOT, LogicTree.NOT, null);
 				}
 			
-				l_tree = _selectPrimitiveElement(tokens,l_tree);
+				if (tokens.Count > 0)
+					l_tree = _selectPrimitiveElement(tokens,l_tree);
 			}
 
 			return l_tree;
@@ -506,6 +510,9 @@ namespace SQLParser
 					l_tree.Insert(TreeNodeTypes.DB_COLUMN, LogicTree.PRIMITIVE, new DataUnits.DBChar(token.Bytes));
 					break;
 				}
+
+				default :
+					throw new SQLParserException("Malformed expression.", 0);
 			}
 
 			return l_tree;			
@@ -724,6 +731,10 @@ namespace SQLParser
 							token = tokens.GetToken();
 						}
 						while (token.Type == ScannerTokens.COMMA);
+
+						token = tokens.GetToken();
+						if (token.Type != ScannerTokens.RIGHT_PAREN)
+							throw new SQLParserException("Malformed VALUES list.", 0);
 					}
 					else
 						throw new SQLParserException("Result columns list empty, missing, or malformed.", 0);
