@@ -94,23 +94,24 @@ namespace FileIndex
 
 		public void LoadNodeFromDisk(BinaryReader br)
 		{
-			Monitor.Enter(br.BaseStream);
-			br.BaseStream.Seek(p_diskAddress, SeekOrigin.Begin);
-
-			p_leaf=br.ReadBoolean();
-			p_numKeys=br.ReadInt16();
-
-			for (int i = 0; i < p_keys.Length; i++)
+			lock (br.BaseStream)
 			{
-				p_keys[i] = br.ReadInt32();
-				p_block[i] = br.ReadInt64();
-			}
+				br.BaseStream.Seek(p_diskAddress, SeekOrigin.Begin);
 
-			for (int i = 0; i < p_children.Length; i++)
-			{
-				p_children[i]=br.ReadInt32();
+				p_leaf=br.ReadBoolean();
+				p_numKeys=br.ReadInt16();
+
+				for (int i = 0; i < p_keys.Length; i++)
+				{
+					p_keys[i] = br.ReadInt32();
+					p_block[i] = br.ReadInt64();
+				}
+
+				for (int i = 0; i < p_children.Length; i++)
+				{
+					p_children[i]=br.ReadInt32();
+				}
 			}
-			Monitor.Exit(br.BaseStream);
 		}
 
 		public long DiskAddress

@@ -84,15 +84,23 @@ namespace FileIndex
             p_bw = new BinaryWriter(p_fs);
 
             p_br.BaseStream.Seek(0, SeekOrigin.Begin);
-            p_minKeys = p_br.ReadInt32();
+            try
+            {
+                p_minKeys = p_br.ReadInt32();
 
-            // The min keys need to be read in and then 
-            // the root needs to be read in
-            IndexNode x;
-            x = new IndexNode(p_minKeys);
-            x.DiskAddress = ROOT;
-            x.LoadNodeFromDisk(p_br);
-            p_root = x;
+                // The min keys need to be read in and then 
+                // the root needs to be read in
+                IndexNode x;
+                x = new IndexNode(p_minKeys);
+                x.DiskAddress = ROOT;
+                x.LoadNodeFromDisk(p_br);
+                p_root = x;
+            }
+            catch
+            {
+                p_fs.Close();
+                throw;
+            }
 
             m_running = true;
 

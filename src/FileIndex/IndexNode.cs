@@ -167,7 +167,7 @@ namespace FileIndex
         /// read the node off of disk.</param>
         public void LoadNodeFromDisk(BinaryReader br)
         {
-            System.Threading.Monitor.Enter(br.BaseStream);
+            lock (br.BaseStream)
             {
                 br.BaseStream.Seek(p_diskAddress, SeekOrigin.Begin);
                 p_leaf = br.ReadBoolean();
@@ -182,7 +182,6 @@ namespace FileIndex
                     p_children[i] = br.ReadInt32();
                 }
             }
-            System.Threading.Monitor.Exit(br.BaseStream);
         }
 
         /// <summary>
