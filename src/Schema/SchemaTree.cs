@@ -174,9 +174,7 @@ namespace Schema
 		public void LoadIndex(DBAddress index_root)
 		{
 			m_Index = new TableIndex(m_Database.FileManager, index_root);
-			m_HighValue = m_Index.HighValue(index_root);
-			if (m_HighValue < 0)
-				m_HighValue = 0;
+			m_HighValue = m_Index.HighValue();
 		}
 
 
